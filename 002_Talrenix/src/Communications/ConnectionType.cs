@@ -1,0 +1,4 @@
+namespace Talrenix.Communications
+{
+	public enum ConnectionType { Serial, Ethernet, Usb, Server, Custom }
+}

@@ -180,8 +180,7 @@ namespace Talrenix.Autogen
 
             switch (e.ConnectionType)
             {
-                case ConnectionType.Tcp:
-                case ConnectionType.Http:
+                case ConnectionType.Ethernet:
                     c = ConnectionFactory.CreateTcpConnection(e.ConnectionInfo.IPAddress, e.ConnectionInfo.TcpPort);
                     
                     Registry.AC.IPAddress = e.ConnectionInfo.IPAddress.ToString();
@@ -191,7 +190,7 @@ namespace Talrenix.Autogen
 
                 case ConnectionType.Serial:
                     SerialConnection serialcon = ConnectionFactory.CreateSerialConnection(e.ConnectionInfo.ComPort, 
-                        e.ConnectionInfo.BaudRate, SerialConnection.ReceiveMode.Poll);
+                        e.ConnectionInfo.BaudRate, SerialConnection.ReceiveMode.SynchronizedLoop);
                     
                     c = serialcon;
                     
@@ -518,7 +517,7 @@ namespace Talrenix.Autogen
                 }
             }
 
-            if (connType != ConnectionType.Tcp)
+            if (connType != ConnectionType.Ethernet)
             {
                 if (!workingBaudrate.Equals(newBaudrate))
                 {
@@ -708,7 +707,7 @@ namespace Talrenix.Autogen
                     idInstruction = SendCommand(CF.STX_LPA_ID, "ID");
                 }
 
-                if (targetDev == Target.Both)
+                if (targetDev == Target.Unknown)
                 {
                     errMsg = "File specifies invalid target device. Please select a compatible program file.";
                 }
@@ -727,7 +726,7 @@ namespace Talrenix.Autogen
 
                             int timeout = cinfo.ConnType == ConnectionType.Usb ? 1000 : CF.MinimumReceiveTimeout;
                             
-                            if (_conn.Process(timeout, idInstruction) == ProcessError.NoError)
+                            if (_conn.Process(timeout, idInstruction) == ProcessError.None)
                             {
                                 productInfo = CommOps.GetString(_conn.ReceivedData.ToArray()).Replace("\r", "");
 
@@ -737,7 +736,7 @@ namespace Talrenix.Autogen
                             }
                             else
                             {
-                                checkBaud = (cinfo.ConnType != ConnectionType.Tcp);
+                                checkBaud = (cinfo.ConnType != ConnectionType.Ethernet);
                                 errMsg = "Failed to receive target information. Please check connection settings.";
 
                             }
@@ -804,7 +803,7 @@ namespace Talrenix.Autogen
 
                         UpdateProgramStatus("Sent start command: " + startInstruction.Name + " ...", Color.Black);
                         
-                        if (_conn.Process(_conn.ReceiveTimeout, startInstruction) == ProcessError.NoError)
+                        if (_conn.Process(_conn.ReceiveTimeout, startInstruction) == ProcessError.None)
                         {
                             isModeSet = true;
 
@@ -862,7 +861,7 @@ namespace Talrenix.Autogen
 
                         var pe = _conn.Process(expertInstruction);
 
-                        if (pe == ProcessError.NoError)
+                        if (pe == ProcessError.None)
                         {
                             System.Threading.Thread.Sleep(MsgDelay);
 
@@ -963,7 +962,7 @@ namespace Talrenix.Autogen
                             
                             if (!slowErase)
                             {
-                                if (err != ProcessError.NoError)
+                                if (err != ProcessError.None)
                                 {
                                     rcvStatus = AGErrorCodes.Illegal;
                                     var errString = GetProcessErrorString(err);
@@ -1086,13 +1085,13 @@ namespace Talrenix.Autogen
                 case ProcessError.Cancelled:
                     str = "Cancelled by user";
                     break;
-                case ProcessError.DeviceDisconnected:
+                case ProcessError.DisconnectedUsb:
                     str = "USB disconnected";
                     break;
-                case ProcessError.Exception:
+                case ProcessError.FatalException:
                     str = "Fatal exception error";
                     break;
-                case ProcessError.NoError:
+                case ProcessError.None:
                     str = "No error";
                     break;
                 case ProcessError.ReceiveError:

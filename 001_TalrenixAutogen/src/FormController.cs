@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Talrenix.Autogen.Properties;
 using Talrenix.Communications;
 using Talrenix.PcControls;
 using Talrenix.Utilities;
@@ -164,7 +163,7 @@ namespace Talrenix.Autogen
                     // get the serial number
                     connInfo.UsbSerialNumber = list[_cmbTarget.SelectedIndex].SerialNumber;
                     connInfo.UsbBaudRate = Autogen.CF.BaudRate;
-                    connInfo.ConnType = Talrenix.Communications.ConnectionType.USB;
+                    connInfo.ConnType = Talrenix.Communications.ConnectionType.Usb;
                 }
                 else
                 {
@@ -304,7 +303,7 @@ namespace Talrenix.Autogen
                     connInfo = ConnectionArgs.ConnectionInfo;
                     type = ConnectionArgs.ConnectionType;
                     
-                    if (type == Talrenix.Communications.ConnectionType.USB)
+                    if (type == Talrenix.Communications.ConnectionType.Usb)
                         Autogen.Registry.AC.BaudRate = (int)ConnectionArgs.ConnectionInfo.UsbBaudRate;
                     else if (type == Talrenix.Communications.ConnectionType.Serial)
                         Autogen.Registry.AC.BaudRate = (int)ConnectionArgs.ConnectionInfo.BaudRate;
@@ -318,7 +317,7 @@ namespace Talrenix.Autogen
                     _cmbType.SelectedIndex = (int)PortType.Serial;
                     _cmbTarget.SelectedItem = (connInfo != null) ? connInfo.ComPort : Autogen.Registry.AC.ComPort;
                 }
-                else if (type == Talrenix.Communications.ConnectionType.USB)
+                else if (type == Talrenix.Communications.ConnectionType.Usb)
                 {
                     _cmbType.SelectedIndex = (int)PortType.USB;
                     var list = _cmbTarget.Tag as IList<FT_DeviceInfo>;
@@ -590,7 +589,7 @@ namespace Talrenix.Autogen
                 // The Ethernet choice opens a modal dialog; if it is cancelled the list stays
                 // empty and nothing is selected.
                 _cmbBaud.Enabled = false;
-                using (var tcpIPControl = new TcpIPControl())
+                using (var tcpIPControl = new Talrenix.PcControls.trunk.AddNewIPForm())
                 {
                     if (tcpIPControl.ShowDialog() == DialogResult.OK)
                     {
@@ -709,9 +708,8 @@ namespace Talrenix.Autogen
 
         public void EnableStartButton()
         {
-            // Throws if _firmware is null, which is the case when this is called before any file
-            // has been opened.
-            var enable = _lblFirmware.Text.Length > 0 && _firmware.Count > 0;
+            // No file has been opened yet while _firmware is null.
+            var enable = _lblFirmware.Text.Length > 0 && _firmware != null && _firmware.Count > 0;
             _btnStart.Enabled = enable;
             _btnStartAuto.Enabled = enable && _cmbType.SelectedIndex == (int)PortType.USB && _cmbTarget.SelectedIndex != -1
                  && IsTargValidationBypassed == true;
@@ -772,7 +770,7 @@ namespace Talrenix.Autogen
 
                     UpdateHistory(String.Format("Using baud rate {0}", connInfo.UsbBaudRate), Color.Black);
 
-                    connInfo.ConnType = Talrenix.Communications.ConnectionType.USB;
+                    connInfo.ConnType = Talrenix.Communications.ConnectionType.Usb;
                 }
             }
             else if (_cmbType.SelectedIndex == (int)PortType.Ethernet)
@@ -829,9 +827,9 @@ namespace Talrenix.Autogen
                     {
                         var filename = this._txtFilename.Text;
                         // The target type comes from the file name prefix; the comparison is
-                        // case-sensitive, so a lower-case "lpa56b..." file gets Target.None.
+                        // case-sensitive, so a lower-case "lpa56b..." file gets Target.Unknown.
                         this.TargetDev = filename.StartsWith(CFM) ? Target.CFM :
-                            (filename.StartsWith(LPA_56) ? Target.LPA : Target.None);
+                            (filename.StartsWith(LPA_56) ? Target.LPA : Target.Unknown);
                         var isValid = false;
 
                         string productInfo, comErr;
@@ -842,7 +840,7 @@ namespace Talrenix.Autogen
                             string detail = null;
                             Exception err = null;
 
-                            // For Target.None neither check runs, so isValid stays false and the
+                            // For Target.Unknown neither check runs, so isValid stays false and the
                             // run stops below.
                             if (this.TargetDev == Target.CFM)
                             {
@@ -886,15 +884,15 @@ namespace Talrenix.Autogen
                             // so we can't read the product, lets switch baud rate
                            conn.Close();
 
-                           if (connInfo.ConnType == Communications.ConnectionType.USB)
+                           if (connInfo.ConnType == Communications.ConnectionType.Usb)
                            {
                                connInfo.UsbBaudRate = (connInfo.UsbBaudRate == 230400) ? 115200u : 230400u;
                                UpdateHistory("Switching baud rate to " + connInfo.UsbBaudRate, Color.Black);
                            }
                            else if (connInfo.ConnType == Communications.ConnectionType.Serial)
                            {
-                               connInfo.BaudRate = ((int)connInfo.BaudRate == 230400) ? SerialBaudRate.BAUDRATE_115200 :
-                                   SerialBaudRate.BAUDRATE_230400;
+                               connInfo.BaudRate = ((int)connInfo.BaudRate == 230400) ? SerialBaudRate.Cbr115200 :
+                                   SerialBaudRate.Cbr230400;
                                UpdateHistory("Switching baud rate to " + connInfo.BaudRate, Color.Black);
                            }
 
@@ -917,7 +915,7 @@ namespace Talrenix.Autogen
                         // detect baudrate override to enable expert mode
                         if (isValid == true && this.TargetDev == Target.CFM && !string.IsNullOrWhiteSpace(serialcode))
                         {
-                            var strbaudrate = (connInfo.ConnType == Communications.ConnectionType.USB) ? connInfo.UsbBaudRate.ToString() : 
+                            var strbaudrate = (connInfo.ConnType == Communications.ConnectionType.Usb) ? connInfo.UsbBaudRate.ToString() : 
                                                 connInfo.BaudRate.ToString();
 
                             if (Autogen.CfmBauds != null)
@@ -1239,7 +1237,7 @@ namespace Talrenix.Autogen
                 case Talrenix.Communications.ConnectionType.Serial:
                     s.Append(String.Format("Serial Port = {0}{1}", cinfo.ComPort, Environment.NewLine));
                     break;
-                case Talrenix.Communications.ConnectionType.USB:
+                case Talrenix.Communications.ConnectionType.Usb:
                     // No trailing newline here; UpdateHistory adds one.
                     s.Append(String.Format("USB Port = {0}", cinfo.UsbSerialNumber));
                     break;

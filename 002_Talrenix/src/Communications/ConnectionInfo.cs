@@ -9,6 +9,8 @@ namespace Talrenix.Communications
     /// </summary>
     public class ConnectionInfo
     {
+        public ConnectionType ConnType;
+
         //
         // TCP Info
         //
@@ -22,6 +24,7 @@ namespace Talrenix.Communications
         public IPAddress IPAddress = null;
         public int TcpPort = 0;
         public int DeviceNumber = 0;
+        public bool IsDigiModule = false;
 
         //
         // Serial Port Info

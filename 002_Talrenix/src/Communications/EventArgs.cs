@@ -68,6 +68,10 @@ namespace Talrenix.Communications
             _info = info;
             _autoConnect = autoConnect;
         }
+        public ConnectEventArgs(ConnectionInfo info, bool autoConnect)
+            : this(info.ConnType, info, autoConnect)
+        {
+        }
     }
 
     public class ExceptionEventArgs : EventArgs

@@ -92,7 +92,7 @@ namespace Talrenix.Communications
         /// string with no trailing bytes excluded. For "AB", 0x41+0x42=0x83, masked to 0x03, then
         /// lifted to 0x23.
         /// </summary>
-        public static int GetChecksum(string data)
+        public static char GetChecksum(string data)
         {
             int chk = 0;
 
@@ -104,7 +104,7 @@ namespace Talrenix.Communications
             if (chk < 0x20)
                 chk += 0x20; // make it useable
 
-            return chk;
+            return (char)chk;
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 
 using Talrenix;
 using Talrenix.Utilities;
-using Talrenix.Resources;
 
 #endregion
 

@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using System.Net.Sockets;
 
 using Talrenix;
-using Talrenix.Data;
-using Talrenix.Resources;
 using Talrenix.Imaging;
 
 namespace Talrenix.PcControls {

@@ -62,6 +62,7 @@ namespace Talrenix.Utilities
             get { return _usbserial; }
             set { _usbserial = value; }
         }
+        public bool IsDigiModule { get; set; }
     }
 
 

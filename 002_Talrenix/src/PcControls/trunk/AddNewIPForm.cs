@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
+using Talrenix.Communications;
 using Talrenix.Libraries.Talrenix.PcControls.trunk;
 
 
@@ -76,6 +77,21 @@ namespace Talrenix.PcControls.trunk
             set
             {
                 _macAddress = value;
+            }
+        }
+
+        /// <summary>
+        /// The Ethernet connection chosen with OK: the device IP and port, and the adapter's IP.
+        /// Port 2101 is a Digi module's.
+        /// </summary>
+        public ConnectEventArgs ConnectionArgs
+        {
+            get
+            {
+                var info = new ConnectionInfo(IPAddress.Parse(_deviceIP), _portNo, IPAddress.Parse(_adapterIP));
+                info.ConnType = ConnectionType.Ethernet;
+                info.IsDigiModule = _portNo == PORT2101;
+                return new ConnectEventArgs(info, false);
             }
         }
 

@@ -795,7 +795,6 @@ namespace Talrenix.Autogen
                         // Send start command
                         if (_cancelled)
                         {
-                            _cancelled = false;
                             return;
                         }
 
@@ -956,7 +955,6 @@ namespace Talrenix.Autogen
                         {
                             if (_cancelled)
                             {
-                                _cancelled = false;
                                 return;
                             }
                             

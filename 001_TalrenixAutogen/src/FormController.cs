@@ -353,10 +353,10 @@ namespace Talrenix.Autogen
                     _cmbTarget.Items.Add(ip2);
                     // Selects the address just added, which is the last item.
                     _cmbTarget.SelectedIndex = _cmbTarget.Items.Count - 1;
+                    _digiPort = (connInfo != null) ? connInfo.TcpPort : Autogen.Registry.AC.TcpPort;
                     
                     if (connInfo != null)
                     {
-                        _digiPort = connInfo.TcpPort;
                         _cmbType.SelectedIndexChanged += OnTypeChanged;
                     }
                 }

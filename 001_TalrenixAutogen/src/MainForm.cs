@@ -18,6 +18,7 @@ namespace Talrenix.Autogen
             _controller.HistoryUpdate += OnHistoryUpdate;
             _controller.HistoryFocus += (sender, e) => _txtHistory.Focus();
             _controller.BypassValidation += (sender, bypass) => _controller.IsTargValidationBypassed = bypass;
+            Disposed += (sender, e) => _controller.Dispose();
         }
 
         public FormController Controller

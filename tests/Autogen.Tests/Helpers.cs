@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Reflection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Autogen.Tests
 {
@@ -22,6 +25,21 @@ namespace Autogen.Tests
         public static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        public static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        /// <summary>
+        /// Drops the handlers that windows of earlier tests left on Autogen's static events.
+        /// </summary>
+        public static void DetachAutogenEvents()
+        {
+            foreach (var f in typeof(Talrenix.Autogen.Autogen).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(f.FieldType) && f.Name != "ResponseHandler")
+                    f.SetValue(null, null);
         }
     }
 }

@@ -893,7 +893,7 @@ namespace Talrenix.Autogen
                            {
                                connInfo.BaudRate = ((int)connInfo.BaudRate == 230400) ? SerialBaudRate.Cbr115200 :
                                    SerialBaudRate.Cbr230400;
-                               UpdateHistory("Switching baud rate to " + connInfo.BaudRate, Color.Black);
+                               UpdateHistory("Switching baud rate to " + (int)connInfo.BaudRate, Color.Black);
                            }
 
                            suggestBaud = true;
@@ -916,7 +916,7 @@ namespace Talrenix.Autogen
                         if (isValid == true && this.TargetDev == Target.CFM && !string.IsNullOrWhiteSpace(serialcode))
                         {
                             var strbaudrate = (connInfo.ConnType == Communications.ConnectionType.Usb) ? connInfo.UsbBaudRate.ToString() : 
-                                                connInfo.BaudRate.ToString();
+                                                ((int)connInfo.BaudRate).ToString();
 
                             if (Autogen.CfmBauds != null)
                             {

@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
+using Talrenix.Autogen;
+using Talrenix.Communications;
 using System.IO;
 using System.Reflection;
 using Xunit;
@@ -30,6 +34,34 @@ namespace Autogen.Tests
         public static object Call(object o, string name, params object[] args)
         {
             return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+        }
+
+        /// <summary>
+        /// Connects as the main window does, then writes the sample firmware file to its end.
+        /// </summary>
+        public static FinishedEventArgs Program(ConnectionInfo info, List<string> errors, out int records, out int total)
+        {
+            DetachAutogenEvents();
+            Talrenix.Autogen.Autogen.CF = Talrenix.Autogen.Autogen.Find("CFM35089V1_v105.S19");
+            string error;
+            var firmware = Talrenix.Autogen.Autogen.GenerateFirmware(Talrenix.Autogen.Autogen.CF.STX, Helpers.Data("data/CFM35089V1_v105.S19"), out error);
+            Assert.Null(error);
+            total = firmware.Count;
+
+            Connection conn;
+            Assert.True(Talrenix.Autogen.Autogen.ConnectHandler(new ConnectEventArgs(info, false), out conn));
+
+            FinishedEventArgs result = null;
+            int count = 0;
+            var done = new ManualResetEvent(false);
+            Talrenix.Autogen.Autogen.RecordProcessed += (s, e) => count = e.Index;
+            Talrenix.Autogen.Autogen.ErrorCodeDetection += (s, e) => errors.Add((string)s);
+            Talrenix.Autogen.Autogen.Finished += (s, e) => { result = e; done.Set(); };
+
+            Assert.True(Talrenix.Autogen.Autogen.BeginWriting(conn, firmware));
+            Assert.True(done.WaitOne(30000));
+            records = count;
+            return result;
         }
 
         /// <summary>

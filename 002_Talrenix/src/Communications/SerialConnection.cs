@@ -82,8 +82,10 @@ namespace Talrenix.Communications
             _port.WriteTimeout = 5000;
             _port.Encoding = CommOps.Encoding;
             // A threshold of 1 raises DataReceived for every byte that arrives, which lets the
-            // event and hybrid modes react to single-byte replies.
-            _port.ReceivedBytesThreshold = 1;
+            // event and hybrid modes react to single-byte replies. The other modes poll, and Mono
+            // does not implement the setting.
+            if (mode == ReceiveMode.DataReceivedEvent || mode == ReceiveMode.Hybrid)
+                _port.ReceivedBytesThreshold = 1;
             _mode = mode;
             ThrottleRate = 0; // default as of 3.1.2
 

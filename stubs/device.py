@@ -15,6 +15,7 @@ end gets the given name (a name Mono's SerialPort.GetPortNames lists), answering
 the port is set to --baud. Each frame it gets is printed.
 """
 import argparse
+import functools
 import os
 import socket
 import termios
@@ -84,7 +85,7 @@ def serve_tcp(args):
     while True:
         conn, _ = server.accept()
         device = Device(args)
-        threading.Thread(target=device.serve, args=(lambda: conn.recv(4096), conn.sendall),
+        threading.Thread(target=device.serve, args=(functools.partial(conn.recv, 4096), conn.sendall),
                          daemon=True).start()
 
 

@@ -204,7 +204,7 @@ namespace Talrenix.Autogen
                     usbconnection.LatencyTimer = CF.UsbLatencyTimer;
                     c = usbconnection;
 
-                    Registry.UsbSerialNumber = e.ConnectionInfo.UsbSerialNumber;
+                    Registry.AC.UsbSerialNumber = e.ConnectionInfo.UsbSerialNumber;
 
                     break;
                 default:

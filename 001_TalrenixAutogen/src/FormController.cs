@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -141,13 +142,13 @@ namespace Talrenix.Autogen
             if (MessageBox.Show("Enable Auto-start on connect?", "Autogen.NET", MessageBoxButtons.YesNo,
                               MessageBoxIcon.Question) == DialogResult.Yes)
             {
-
-                UpdateHistory(Environment.NewLine + "Auto-start trigger READY", Color.Green);
-                UpdateHistory("...switch device back ON within 15 seconds...", Color.Black);
-                
-                // The wait below lasts longSeconds (60), while the history line above says 15
-                // seconds; the two figures are separate literals.
+                // Set before the steps are shown: while the device is switched off the port list
+                // is not refreshed, so the selected device is the one that is waited for.
+                _isAutoStartOnConnect = true;
                 var longSeconds = 60;
+                UpdateHistory(Environment.NewLine + "Auto-start trigger READY", Color.Green);
+                UpdateHistory("...switch device back ON within " + longSeconds + " seconds...", Color.Black);
+                
                 MessageBox.Show(string.Format("Auto-start trigger READY. Follow steps:{0}" +
                     " 1. Switch device OFF{0} 2. Click the OK button{0} 3. Switch device ON within " + longSeconds + " seconds.", Environment.NewLine), 
                     "Autogen.NET", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -171,8 +172,6 @@ namespace Talrenix.Autogen
                     connInfo.BaudRate = (SerialBaudRate)Autogen.CF.BaudRate;
                     connInfo.ComPort = _cmbTarget.SelectedItem as String;
                 }
-
-                _isAutoStartOnConnect = true;
 
                 // start timer and try to connect to the device
                 var success = false;
@@ -209,8 +208,43 @@ namespace Talrenix.Autogen
             }
         }
 
+        /// <summary>
+        /// Lists the serial ports or USB devices of the chosen type again when that set has
+        /// changed, keeping the selected one.
+        /// </summary>
         private void OnPortRefresh(object sender, EventArgs e)
         {
+            if (_isAutoStartOnConnect)
+                return;
+
+            var ports = new List<string>();
+            if (_cmbType.SelectedIndex == (int)PortType.Serial)
+            {
+                ports.AddRange(SerialPort.GetPortNames());
+            }
+            else if (_cmbType.SelectedIndex == (int)PortType.USB)
+            {
+                Exception err;
+                var devList = UsbConnection.GetDeviceList(out err);
+                if (devList != null)
+                    foreach (var dev in devList)
+                        ports.Add(dev.SerialNumber);
+            }
+            else
+            {
+                return;
+            }
+
+            var items = new List<string>();
+            foreach (var item in _cmbTarget.Items)
+                items.Add(item as string);
+            if (ports.SequenceEqual(items))
+                return;
+
+            var selected = _cmbTarget.SelectedItem;
+            OnTypeChanged(sender, e);
+            if (selected != null && _cmbTarget.Items.Contains(selected))
+                _cmbTarget.SelectedItem = selected;
         }
 
         void OnAutogen_ProgramStatus(object sender, HistoryEventArgs e)

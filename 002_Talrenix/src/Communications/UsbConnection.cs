@@ -339,6 +339,7 @@ namespace Talrenix.Communications
 			Name = serial;
 			Descriptor = new UsbDescriptor(serial, baudrate);
 			_serial = serial;
+			_ft_baud = baudrate;
 		}
 
 		public override bool Open()
@@ -487,7 +488,8 @@ namespace Talrenix.Communications
 						else
 						{
 							Close();
-							return ProcessError.SendError;
+							error = ProcessError.SendError;
+							return error;
 						}
 					}
 				}

@@ -18,6 +18,8 @@ namespace Talrenix.Autogen
         private System.Windows.Forms.Label _lblCount;
         private System.Windows.Forms.Button _btnStart;
         private System.Windows.Forms.Button _btnStartAuto;
+        private System.Windows.Forms.Button _btnSettings;
+        private System.Windows.Forms.Button _btnProfiles;
         private System.Windows.Forms.Button _btnCancel;
         private System.Windows.Forms.RichTextBox _txtHistory;
         private System.Windows.Forms.StatusStrip _statusStrip;
@@ -49,6 +51,8 @@ namespace Talrenix.Autogen
             this._lblCount = new System.Windows.Forms.Label();
             this._btnStart = new System.Windows.Forms.Button();
             this._btnStartAuto = new System.Windows.Forms.Button();
+            this._btnSettings = new System.Windows.Forms.Button();
+            this._btnProfiles = new System.Windows.Forms.Button();
             this._btnCancel = new System.Windows.Forms.Button();
             this._txtHistory = new System.Windows.Forms.RichTextBox();
             this._statusStrip = new System.Windows.Forms.StatusStrip();
@@ -173,6 +177,24 @@ namespace Talrenix.Autogen
             this._btnStartAuto.TabIndex = 7;
             this._btnStartAuto.Text = "Start Auto";
             // 
+            // _btnSettings
+            // 
+            this._btnSettings.Location = new System.Drawing.Point(224, 134);
+            this._btnSettings.Name = "_btnSettings";
+            this._btnSettings.Size = new System.Drawing.Size(86, 28);
+            this._btnSettings.TabIndex = 10;
+            this._btnSettings.Text = "Settings...";
+            this._btnSettings.Click += new System.EventHandler(this.OnSettings);
+            // 
+            // _btnProfiles
+            // 
+            this._btnProfiles.Location = new System.Drawing.Point(316, 134);
+            this._btnProfiles.Name = "_btnProfiles";
+            this._btnProfiles.Size = new System.Drawing.Size(86, 28);
+            this._btnProfiles.TabIndex = 11;
+            this._btnProfiles.Text = "Profiles...";
+            this._btnProfiles.Click += new System.EventHandler(this.OnProfiles);
+            // 
             // _btnCancel
             // 
             this._btnCancel.Location = new System.Drawing.Point(408, 134);
@@ -225,6 +247,8 @@ namespace Talrenix.Autogen
             this.Controls.Add(this._lblCount);
             this.Controls.Add(this._btnStart);
             this.Controls.Add(this._btnStartAuto);
+            this.Controls.Add(this._btnSettings);
+            this.Controls.Add(this._btnProfiles);
             this.Controls.Add(this._btnCancel);
             this.Controls.Add(this._txtHistory);
             this.Controls.Add(this._statusStrip);

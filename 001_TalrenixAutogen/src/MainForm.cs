@@ -26,6 +26,24 @@ namespace Talrenix.Autogen
             get { return _controller; }
         }
 
+        void OnSettings(object sender, EventArgs e)
+        {
+            using (var settings = new SettingsForm())
+            {
+                settings.Controller.AddressEnabled = _txtAddress.Visible;
+                if (settings.ShowDialog(this) == DialogResult.OK)
+                    _txtAddress.Visible = settings.Controller.AddressEnabled;
+            }
+        }
+
+        void OnProfiles(object sender, EventArgs e)
+        {
+            using (var profiles = new ProfilesForm(_controller.CurrentConfig))
+            {
+                profiles.ShowDialog(this);
+            }
+        }
+
         void OnStatus(string status)
         {
             _lblStatus.Text = status;

@@ -31,9 +31,11 @@ namespace Talrenix.Autogen
 
             if (config != null)
             {
-                // Selecting by name fires SelectedIndexChanged and fills the boxes; with a null
-                // config the binding's own default item stays selected and the boxes stay empty.
+                // Selecting by name fills the boxes, also when the binding had already selected
+                // that profile and no change is raised; with a null config the binding's own
+                // default item stays selected and the boxes stay empty.
                 _cboProfiles.SelectedValue = config.Name;
+                OnProfiles_SelectedIndexChanged(_cboProfiles, EventArgs.Empty);
             }  
         }
 

@@ -72,8 +72,8 @@ namespace Talrenix.Autogen
             Autogen.Registry.StartCommandTimeout = (int)_numericUgPause.Value;
             Autogen.Registry.ExpertCommand = _chkExpertMode.Checked;
             Autogen.Registry.AutoPower = _chkAutoPower.Checked;
-            // ErrorRetry is loaded into its control but not written back here, and the errors box
-            // is never saved.
+            Autogen.Registry.ErrorRetry = (int)_numericErrorRetry.Value;
+            // The errors box is never saved.
             Autogen.Registry.Save();
         }
 

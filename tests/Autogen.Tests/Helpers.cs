@@ -21,6 +21,11 @@ namespace Autogen.Tests
             Talrenix.Autogen.Autogen.LoadBaudrates(Data("autogen-bauds.xml"));
         }
 
+        public static Configuration Find(string file)
+        {
+            return Talrenix.Autogen.Autogen.Find(file);
+        }
+
         public static string Data(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
@@ -42,7 +47,7 @@ namespace Autogen.Tests
         public static FinishedEventArgs Program(ConnectionInfo info, List<string> errors, out int records, out int total)
         {
             DetachAutogenEvents();
-            Talrenix.Autogen.Autogen.CF = Talrenix.Autogen.Autogen.Find("CFM35089V1_v105.S19");
+            Talrenix.Autogen.Autogen.CF = Find("CFM35089V1_v105.S19");
             string error;
             var firmware = Talrenix.Autogen.Autogen.GenerateFirmware(Talrenix.Autogen.Autogen.CF.STX, Helpers.Data("data/CFM35089V1_v105.S19"), out error);
             Assert.Null(error);

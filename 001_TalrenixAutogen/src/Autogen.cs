@@ -606,6 +606,9 @@ namespace Talrenix.Autogen
             
             _conn = c;
             _firmware = firmware;
+            // Records are made when the file is opened, before the connection sets its handler.
+            foreach (Instruction record in firmware)
+                record.ResponseHandler = ResponseHandler;
             _address = address;
             _times.Clear();
 

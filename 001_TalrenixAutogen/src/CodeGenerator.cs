@@ -91,16 +91,9 @@ namespace Talrenix.Autogen
         /// <returns>The dll path.</returns>
         private static string GetDllPath(string library)
         {
-            string[] subs = System.Reflection.Assembly.GetExecutingAssembly().Location.Split(new char[] { '\\' });
-            string p = "";
-            for (int i = 0; i < subs.Length - 1; i++)
-            {
-                p = p + subs[i] + "\\";
-            }
+            string p = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-            p = p + library + ".dll";
-
-            return p;
+            return System.IO.Path.Combine(p, library + ".dll");
         }
 
 

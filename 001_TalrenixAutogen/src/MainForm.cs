@@ -1,5 +1,8 @@
 using System;
+using System.IO;
+using System.Net;
 using System.Windows.Forms;
+using Talrenix.Communications;
 
 namespace Talrenix.Autogen
 {
@@ -10,7 +13,12 @@ namespace Talrenix.Autogen
     {
         FormController _controller;
 
-        public MainForm()
+        /// <summary>
+        /// Takes the command line: a firmware file to open, a connection (-serial PORT BAUD,
+        /// -usb SERIAL BAUD or -ip ADDRESS PORT) and -unattended, which programs the device once
+        /// the window is shown and closes the program when it finishes.
+        /// </summary>
+        public MainForm(params string[] args)
         {
             InitializeComponent();
 
@@ -19,6 +27,33 @@ namespace Talrenix.Autogen
             _controller.HistoryFocus += (sender, e) => _txtHistory.Focus();
             _controller.BypassValidation += (sender, bypass) => _controller.IsTargValidationBypassed = bypass;
             Disposed += (sender, e) => _controller.Dispose();
+
+            for (int i = 0; i < args.Length; i++)
+            {
+                ConnectionInfo info;
+                switch (args[i])
+                {
+                    case "-serial":
+                        info = new ConnectionInfo(args[++i], (SerialBaudRate)int.Parse(args[++i]));
+                        info.ConnType = ConnectionType.Serial;
+                        break;
+                    case "-usb":
+                        info = new ConnectionInfo(args[++i], uint.Parse(args[++i]));
+                        info.ConnType = ConnectionType.Usb;
+                        break;
+                    case "-ip":
+                        info = new ConnectionInfo(IPAddress.Parse(args[++i]), int.Parse(args[++i]));
+                        info.ConnType = ConnectionType.Ethernet;
+                        break;
+                    case "-unattended":
+                        Shown += (sender, e) => _controller.StartUnattended();
+                        continue;
+                    default:
+                        _controller.Open(Path.GetFullPath(args[i]));
+                        continue;
+                }
+                _controller.ConnectionArgs = new ConnectEventArgs(info, false);
+            }
         }
 
         public FormController Controller

@@ -44,10 +44,10 @@ namespace Autogen.Tests
         /// <summary>
         /// Connects as the main window does, then writes the sample firmware file to its end.
         /// </summary>
-        public static FinishedEventArgs Program(ConnectionInfo info, List<string> errors, out int records, out int total)
+        public static FinishedEventArgs Program(ConnectionInfo info, List<string> errors, out int records, out int total, Configuration config = null)
         {
             DetachAutogenEvents();
-            Talrenix.Autogen.Autogen.CF = Find("CFM35089V1_v105.S19");
+            Talrenix.Autogen.Autogen.CF = config ?? Find("CFM35089V1_v105.S19");
             string error;
             var firmware = Talrenix.Autogen.Autogen.GenerateFirmware(Talrenix.Autogen.Autogen.CF.STX, Helpers.Data("data/CFM35089V1_v105.S19"), out error);
             Assert.Null(error);
@@ -67,6 +67,27 @@ namespace Autogen.Tests
             Assert.True(done.WaitOne(30000));
             records = count;
             return result;
+        }
+
+        /// <summary>
+        /// Closes each modal box the code under test opens, and gives their captions.
+        /// </summary>
+        public static List<string> CloseMessageBoxes(System.Windows.Forms.Timer timer)
+        {
+            var captions = new List<string>();
+            timer.Interval = 200;
+            timer.Tick += (s, e) =>
+            {
+                foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+                    if (form.Modal)
+                    {
+                        captions.Add(form.Text);
+                        form.Close();
+                        return;
+                    }
+            };
+            timer.Start();
+            return captions;
         }
 
         /// <summary>

@@ -11,10 +11,10 @@ namespace Talrenix.Communications
     /// </summary>
     public static class DeviceDiscovery
     {
-        // Configuration
+        // Configuration: where the probes go; a run on one machine points them at 127.0.0.1.
 
-        private static readonly IPAddress LantronixGroupAddress = IPAddress.Parse("255.255.255.255");      //EDS 2000
-        private static readonly IPAddress DigiGroupAddress = IPAddress.Parse("224.0.5.128");              //ConnectPort X2000
+        public static IPAddress LantronixGroupAddress = IPAddress.Parse("255.255.255.255");      //EDS 2000
+        public static IPAddress DigiGroupAddress = IPAddress.Parse("224.0.5.128");              //ConnectPort X2000
         
         private class Packet : IDisposable
         {

@@ -449,7 +449,6 @@ namespace Talrenix.Communications
             {
                 if (_socket != null)
                 {
-                    _socket.Shutdown(SocketShutdown.Both);
                     _socket.Close();
                     _socket = null;
                 }

@@ -87,7 +87,6 @@ namespace Talrenix.Communications.Digi
 				{
 					passer.Xml = xmlrequest;
 					passer.Request.BeginGetRequestStream(RequestCallback, passer);
-					passer.Request.BeginGetResponse(ResponseCallback, passer);
 					return passer.Reset.WaitOne(timeout, false);
 				}
 			}
@@ -106,6 +105,8 @@ namespace Talrenix.Communications.Digi
 					var data = CommOps.GetBytes(passer.Xml);
 					stream.Write(data, 0, data.Length);
 				}
+				// The response is asked for once the request body is written.
+				passer.Request.BeginGetResponse(ResponseCallback, passer);
 			}
 			catch { }
 		}

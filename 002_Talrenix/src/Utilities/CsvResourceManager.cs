@@ -102,7 +102,7 @@ namespace Talrenix.Utilities
 				if (filename.IndexOf(".language") > -1)
 				{
 					//after the folder path and slash
-					string[] split1 = filename.Split(new char[] { '\\' });
+					string[] split1 = filename.Split(new char[] { Path.DirectorySeparatorChar });
 					//after the extension period
 					string[] split2 = split1[split1.Length - 1].Split(new char[] { '.' });
 					//the language code
@@ -158,7 +158,7 @@ namespace Talrenix.Utilities
 			string[] localfilenames = Directory.GetFiles(dirpath);
 			foreach (string filename in localfilenames)
 			{
-				string[] split1 = filename.Split(new char[] { '\\' });
+				string[] split1 = filename.Split(new char[] { Path.DirectorySeparatorChar });
 				string[] split2 = split1[split1.Length - 1].Split(new char[] { '.' });
 				// Only the text before the first dot is compared, so "en" does not match
 				// "en-US.language".

@@ -197,9 +197,9 @@ namespace Talrenix.Utilities
 		private static void FixSlash(ref string path)
 		{
 			// An empty path throws IndexOutOfRangeException.
-			if (path[path.Length - 1] != '\\')
+			if (path[path.Length - 1] != Path.DirectorySeparatorChar)
 			{
-				path = path + "\\";
+				path = path + Path.DirectorySeparatorChar;
 			}
 		}
 

@@ -31,7 +31,7 @@ namespace Talrenix.Utilities
         {
             // Counts first and then resets, so a waiter that arrives between the two steps may
             // still pass.
-            Interlocked.Increment(ref _count);
+            Count = Interlocked.Increment(ref _count);
             _evt.Reset();
         }
 

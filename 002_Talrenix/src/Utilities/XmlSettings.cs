@@ -145,7 +145,7 @@ namespace Talrenix.Utilities
         /// </summary>
         private static string GetCopyPath(string path)
         {
-            string[] splitpaths = path.Split('\\');
+            string[] splitpaths = path.Split(Path.DirectorySeparatorChar);
             string filename = splitpaths[splitpaths.Length - 1];
             return path.Replace(filename, "copy-" + filename);
         }

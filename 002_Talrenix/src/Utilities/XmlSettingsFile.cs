@@ -152,52 +152,9 @@ namespace Talrenix.Utilities
 
         private object Parse(string value, Type type)
         {
-            // Primitive values are tried as each parser in turn, and the first success decides the
-            // boxed type, not the target type. For example, "5" read for a long field returns an
-            // int, and SetValue then throws.
+            // Primitive values are parsed as the member's own type, the way ToString wrote them.
             if (type == typeof(String)) return value;
-            else if (type.IsPrimitive)
-            {
-                bool boolean;
-                if (Boolean.TryParse(value, out boolean)) return boolean;
-
-                int int32;
-                if (Int32.TryParse(value, out int32)) return int32;
-
-                uint uint32;
-                if (UInt32.TryParse(value, out uint32)) return uint32;
-
-                short int16;
-                if (Int16.TryParse(value, out int16)) return int16;
-
-                ushort uint16;
-                if (UInt16.TryParse(value, out uint16)) return uint16;
-
-                byte uint8;
-                if (Byte.TryParse(value, out uint8)) return uint8;
-
-                sbyte int8;
-                if (SByte.TryParse(value, out int8)) return int8;
-
-                char character;
-                if (Char.TryParse(value, out character)) return character;
-
-                float single;
-                if (Single.TryParse(value, out single)) return single;
-
-                double double_value;
-                if (Double.TryParse(value, out double_value)) return double_value;
-
-                long int64;
-                if (Int64.TryParse(value, out int64)) return int64;
-
-                ulong uint64;
-                if (UInt64.TryParse(value, out uint64)) return uint64;
-
-                decimal _decimal;
-                if (Decimal.TryParse(value, out _decimal)) return _decimal;
-
-            }
+            else if (type.IsPrimitive) return Convert.ChangeType(value, type);
             else if (type.IsEnum) return Enum.Parse(type, value, true);
             return ParseUnknownType(value, type);
         }

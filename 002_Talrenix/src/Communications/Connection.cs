@@ -371,7 +371,9 @@ namespace Talrenix.Communications
                     Thread.Sleep(_asyncWait);
             }
 
-            iar.Error = iar.Wait(ReceiveTimeout) ?
+            // The worker waits on the handle itself, so an EndProcess that waits first does not cut
+            // its wait short.
+            iar.Error = iar.AsyncWaitHandle.WaitOne(ReceiveTimeout, false) ?
                 ProcessError.None : ProcessError.ReceiveTimeout;
 
             iar.TriggerCallback(iar);

@@ -20,7 +20,7 @@ namespace Talrenix.Communications
 
         /// <summary>
         /// Returns false if any entry is null or fails to open, but the other entries are still
-        /// attached. A connection opened here removes itself from the list when it closes.
+        /// attached. An attached connection removes itself from the list when it closes.
         /// </summary>
         public bool Attach(params Connection[] list)
         {
@@ -33,10 +33,7 @@ namespace Talrenix.Communications
                     if (i == null)
                         result = false;
 
-                    else if (i.Connected)
-                        connections.Add(i);
-
-                    else if (i.Open())
+                    else if (i.Connected || i.Open())
                     {
                         connections.Add(i);
                         i.ObjectParsed += ObjectParsedEvent;

@@ -55,8 +55,8 @@ namespace Talrenix.Communications
         }
 
         /// <summary>
-        /// Only the first call blocks. Later calls just report the current state, so EndProcess
-        /// after the worker has waited does not block again.
+        /// Only the first call blocks. Later calls just report the current state, so a second
+        /// EndProcess does not block again.
         /// </summary>
         internal bool Wait(int timeout)
         {

@@ -117,7 +117,7 @@ namespace Talrenix.Communications
         {
             if (_handler == null)
                 return;
-            if (_state != LogState.Start)
+            if (_state != LogState.Start && _state != LogState.Resume)
                 return;
 
             StopListening();

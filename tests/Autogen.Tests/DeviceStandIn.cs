@@ -1,7 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 
 namespace Autogen.Tests
 {
@@ -16,10 +14,7 @@ namespace Autogen.Tests
 
         public DeviceStandIn(string options = "")
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = Helpers.FreePort();
 
             var info = new ProcessStartInfo("python3", "-u " + Helpers.Data("data/device.py") + " --port " + Port + " " + options);
             info.UseShellExecute = false;

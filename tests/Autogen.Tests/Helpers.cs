@@ -31,6 +31,15 @@ namespace Autogen.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
         }
 
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
         public static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -70,9 +79,10 @@ namespace Autogen.Tests
         }
 
         /// <summary>
-        /// Closes each modal box the code under test opens, and gives their captions.
+        /// Answers each modal box the code under test opens with the button of that text, or
+        /// closes it, and gives their captions.
         /// </summary>
-        public static List<string> CloseMessageBoxes(System.Windows.Forms.Timer timer)
+        public static List<string> CloseMessageBoxes(System.Windows.Forms.Timer timer, string answer = null)
         {
             var captions = new List<string>();
             timer.Interval = 200;
@@ -82,6 +92,12 @@ namespace Autogen.Tests
                     if (form.Modal)
                     {
                         captions.Add(form.Text);
+                        foreach (System.Windows.Forms.Control c in form.Controls)
+                            if (c is System.Windows.Forms.Button && c.Text == answer)
+                            {
+                                ((System.Windows.Forms.Button)c).PerformClick();
+                                return;
+                            }
                         form.Close();
                         return;
                     }

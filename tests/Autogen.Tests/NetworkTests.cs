@@ -130,11 +130,7 @@ namespace Autogen.Tests
         [Fact]
         public void RciRequestIsPostedAndItsReplyParsedUnlessRefused()
         {
-            int port;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = Helpers.FreePort();
 
             var http = new HttpListener();
             http.Prefixes.Add("http://127.0.0.1:" + port + "/UE/");

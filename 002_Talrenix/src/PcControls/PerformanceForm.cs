@@ -36,11 +36,11 @@ namespace Talrenix.PcControls
             InitializeComponent();
             _numInterval.DataBindings.Add("Enabled", _chkAutoRefresh, "Checked");
 
-            // Only single-instance categories are listed; categories of any other type are
-            // skipped, even when they match the search.
+            // Multi-instance categories are skipped, even when they match the search. Mono reports
+            // every category's type as Unknown, and those are listed.
             foreach (var cat in PerformanceCounterCategory.GetCategories())
             {
-                if (cat.CategoryType == PerformanceCounterCategoryType.SingleInstance)
+                if (cat.CategoryType != PerformanceCounterCategoryType.MultiInstance)
                 {
                     PerformanceCounter[] counters;
                     var instances = cat.GetInstanceNames();

@@ -200,9 +200,8 @@ namespace Talrenix.PcControls
 
                 if (x != -1)
                 {
-                    // Skips the colon and the two characters after it, so "site: channel" becomes
-                    // "channel".
-                    title = title.Substring(x + 3);
+                    // Skips the colon and the space after it, so "site: channel" becomes "channel".
+                    title = title.Substring(x + 2);
                 }
             }
 

@@ -235,10 +235,7 @@ namespace Talrenix.Autogen
                 return;
             }
 
-            var items = new List<string>();
-            foreach (var item in _cmbTarget.Items)
-                items.Add(item as string);
-            if (ports.SequenceEqual(items))
+            if (ports.SequenceEqual(_cmbTarget.Items.Cast<string>()))
                 return;
 
             var selected = _cmbTarget.SelectedItem;

@@ -227,11 +227,13 @@ namespace Autogen.Tests
                 Environment.SetEnvironmentVariable("FTD2XX_DEVICES", "FTP=1");
 
                 PortPoller.Start(1);
-                Thread.Sleep(500);
+                for (int i = 0; i < 50 && counts.Count < 1; i++)
+                    Thread.Sleep(100);
                 using (var device = new EchoListener(0))
                 {
                     Environment.SetEnvironmentVariable("FTD2XX_DEVICES", "FTP=" + device.Port);
-                    Thread.Sleep(500);
+                    for (int i = 0; i < 50 && counts.Count < 2; i++)
+                        Thread.Sleep(100);
                     PortPoller.Stop();
                 }
                 lock (counts)

@@ -35,6 +35,7 @@ namespace Autogen.Tests
             {
                 var history = new List<string>();
                 form.Controller.HistoryUpdate += (s, e) => history.Add(e.HistoryEvent);
+                Talrenix.Autogen.Autogen.Registry.AC.ConnectionType = (int)ConnectionType.Serial;
                 form.Show();
                 form.Controller.Open(Helpers.Data("data/CFM35089V1_v105.S19"));
                 var target = Helpers.Field<ComboBox>(form, "_cmbTarget");

@@ -10,13 +10,12 @@ namespace Talrenix.Database
     {
         /// <summary>
         /// Gives the CREATE TABLE text for the table, one column per name with the type of the same
-        /// index. The table is only created when it does not exist yet.
+        /// index. The table is only created when it does not exist yet (SQLite's form).
         /// </summary>
         public static string GetTableCreator(DatabaseType type, string table, string[] columns, string[] types)
         {
-            string prefix = type == DatabaseType.SqlServer ?
-                "IF OBJECT_ID('" + table + "') IS NULL CREATE TABLE " : "CREATE TABLE IF NOT EXISTS ";
-            return prefix + table + " (" + string.Join(", ", columns.Select((c, i) => "\"" + c + "\" " + types[i])) + ")";
+            return "CREATE TABLE IF NOT EXISTS " + table + " (" +
+                string.Join(", ", columns.Select((c, i) => "\"" + c + "\" " + types[i])) + ")";
         }
 
         /// <summary>

@@ -31,6 +31,50 @@ namespace Autogen.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
         }
 
+        public static string NewFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "autogen-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Answers each request under the prefix on a thread of its own, until the listener closes.
+        /// </summary>
+        public static System.Net.HttpListener Serve(string prefix, Action<System.Net.HttpListenerContext> answer,
+            System.Net.AuthenticationSchemes schemes = System.Net.AuthenticationSchemes.Anonymous)
+        {
+            var http = new System.Net.HttpListener();
+            http.Prefixes.Add(prefix);
+            http.AuthenticationSchemes = schemes;
+            http.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = http.GetContext();
+                        answer(context);
+                        context.Response.Close();
+                    }
+                }
+                catch (System.Net.HttpListenerException) { }
+            }) { IsBackground = true }.Start();
+            return http;
+        }
+
+        /// <summary>
+        /// Compiles a program from the source, with System.dll and the given references.
+        /// </summary>
+        public static string CompileProgram(string path, string source, params string[] references)
+        {
+            var options = new System.CodeDom.Compiler.CompilerParameters(references, path) { GenerateExecutable = true };
+            options.ReferencedAssemblies.Add("System.dll");
+            Assert.False(new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, source).Errors.HasErrors);
+            return path;
+        }
+
         public static int FreePort()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

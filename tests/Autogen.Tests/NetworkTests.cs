@@ -132,32 +132,21 @@ namespace Autogen.Tests
         {
             var port = Helpers.FreePort();
 
-            var http = new HttpListener();
-            http.Prefixes.Add("http://127.0.0.1:" + port + "/UE/");
-            http.AuthenticationSchemes = AuthenticationSchemes.Basic;
-            http.Start();
             string posted = null;
-            var module = new Thread(() =>
+            var http = Helpers.Serve("http://127.0.0.1:" + port + "/UE/", context =>
             {
-                while (http.IsListening)
+                var user = (HttpListenerBasicIdentity)context.User.Identity;
+                if (user.Name != "root" || user.Password != "dbps")
                 {
-                    HttpListenerContext context;
-                    try { context = http.GetContext(); } catch (HttpListenerException) { return; }
-                    var user = (HttpListenerBasicIdentity)context.User.Identity;
-                    if (user.Name != "root" || user.Password != "dbps")
-                    {
-                        context.Response.StatusCode = 401;
-                    }
-                    else
-                    {
-                        posted = new StreamReader(context.Request.InputStream).ReadToEnd();
-                        var body = Encoding.UTF8.GetBytes(Reply);
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                    }
-                    context.Response.Close();
+                    context.Response.StatusCode = 401;
                 }
-            }) { IsBackground = true };
-            module.Start();
+                else
+                {
+                    posted = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    var body = Encoding.UTF8.GetBytes(Reply);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                }
+            }, AuthenticationSchemes.Basic);
 
             XmlDocument parsed = null;
             Action<XmlDocument> onParsed = doc => parsed = doc;

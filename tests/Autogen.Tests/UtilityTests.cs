@@ -81,17 +81,10 @@ namespace Autogen.Tests
             public string Name { get { return _name; } }
         }
 
-        static string NewFolder()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "autogen-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public void XmlSettingsSavesWithBackupReloadsFromItAndDeletes()
         {
-            TestSettings.Folder = NewFolder();
+            TestSettings.Folder = Helpers.NewFolder();
             var settings = new TestSettings();
             Assert.False(settings.Reload());
 
@@ -119,7 +112,7 @@ namespace Autogen.Tests
         [Fact]
         public void XmlSettingsFileReadsBackEveryMemberItWrites()
         {
-            var path = Path.Combine(NewFolder(), "prefs.xml");
+            var path = Path.Combine(Helpers.NewFolder(), "prefs.xml");
             var saved = new TestSettingsFile(path) { Ratio = 0.1, Big = 5000000000, Small = 5, Tiny = 200, Letter = '7', Flag = true, Day = DayOfWeek.Friday, Text = "x" };
             saved.Save();
             var read = new TestSettingsFile(path);
@@ -137,7 +130,7 @@ namespace Autogen.Tests
         [Fact]
         public void IniPreferencesGiveDefaultsAndKeepSectionsAcrossSaves()
         {
-            var path = Path.Combine(NewFolder(), "prefs.ini");
+            var path = Path.Combine(Helpers.NewFolder(), "prefs.ini");
             var prefs = new TestPreferences(path);
             Assert.Equal(7, prefs[TestPreferences.Count]);
             Assert.Equal("none", prefs[TestPreferences.Title]);
@@ -161,10 +154,10 @@ namespace Autogen.Tests
         [Fact]
         public void LanguageDatabaseIsBuiltFromCsvAndReadByCulture()
         {
-            var input = NewFolder();
+            var input = Helpers.NewFolder();
             File.WriteAllLines(Path.Combine(input, "en.language"), new[] { "# texts", "ok,OK", "hello,Hello\\nworld" });
             File.WriteAllLines(Path.Combine(input, "de.language"), new[] { "ok,Gut", "hello,Hallo" });
-            var output = NewFolder();
+            var output = Helpers.NewFolder();
             DbResourceManager.GenerateLanguageDatabase(output, "lang", "1.2", 3, input);
             Assert.True(File.Exists(Path.Combine(output, "lang.tdb")));
 
@@ -253,7 +246,7 @@ namespace Autogen.Tests
             Assert.Equal(new KeyType<int>("a", 1), new KeyType<int>("a", 1));
             Assert.NotEqual(new KeyType<int>("a", 1), new KeyType<int>("a", 2));
             Assert.Equal(System.Drawing.Color.FromArgb(255, 228, 172, 95), Util.Invert(Util.LogoBlue()));
-            var folder = Path.Combine(NewFolder(), "sub");
+            var folder = Path.Combine(Helpers.NewFolder(), "sub");
             Util.CheckDirectoryExists(Path.Combine(folder, "file.txt"));
             Assert.True(Directory.Exists(folder));
         }

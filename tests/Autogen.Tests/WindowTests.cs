@@ -62,11 +62,10 @@ namespace Autogen.Tests
                 "var f = new Talrenix.PcControls.AboutForm(\"Autogen.NET\", \"1.05\", true, true); f.Show(); " +
                 "foreach (Control c in f.Controls) if (c.Visible) System.Console.WriteLine(c.Text); " +
                 "System.Console.WriteLine(((PictureBox)f.Controls[f.Controls.Count - 1]).Image != null); } }";
-            var options = new System.CodeDom.Compiler.CompilerParameters(new[] { "System.dll", "System.Windows.Forms.dll", "System.Drawing.dll", Path.Combine(folder, "Talrenix.Communications.dll") },
-                Path.Combine(folder, "About.exe")) { GenerateExecutable = true };
-            Assert.False(new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options, source).Errors.HasErrors);
+            var program = Helpers.CompileProgram(Path.Combine(folder, "About.exe"), source,
+                "System.Windows.Forms.dll", "System.Drawing.dll", Path.Combine(folder, "Talrenix.Communications.dll"));
 
-            var run = new System.Diagnostics.ProcessStartInfo("mono", options.OutputAssembly) { UseShellExecute = false, RedirectStandardOutput = true };
+            var run = new System.Diagnostics.ProcessStartInfo("mono", program) { UseShellExecute = false, RedirectStandardOutput = true };
             var lines = new List<string>();
             using (var about = System.Diagnostics.Process.Start(run))
             {
@@ -184,23 +183,11 @@ namespace Autogen.Tests
         public void UpdaterReadsTheServersChangelogAndStartsTheInstaller()
         {
             var port = Helpers.FreePort();
-            var http = new HttpListener();
-            http.Prefixes.Add("http://127.0.0.1:" + port + "/updates/");
-            http.Start();
-            new Thread(() =>
+            var http = Helpers.Serve("http://127.0.0.1:" + port + "/updates/", context =>
             {
-                try
-                {
-                    while (true)
-                    {
-                        var context = http.GetContext();
-                        var body = System.Text.Encoding.UTF8.GetBytes("1.2.0.0\nFixed the baud rate\nAdded USB\n");
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (HttpListenerException) { }
-            }) { IsBackground = true }.Start();
+                var body = System.Text.Encoding.UTF8.GetBytes("1.2.0.0\nFixed the baud rate\nAdded USB\n");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+            });
 
             UpdaterEventArgs result = null;
             var done = new AutoResetEvent(false);
@@ -230,11 +217,9 @@ namespace Autogen.Tests
             }
 
             // The installer is started from a copy, with this process's id and the program's path.
-            var folder = Path.Combine(Path.GetTempPath(), "autogen-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var options = new System.CodeDom.Compiler.CompilerParameters(new[] { "System.dll" }, Path.Combine(folder, "AutoUpdate.exe")) { GenerateExecutable = true };
-            Assert.False(new Microsoft.CSharp.CSharpCodeProvider().CompileAssemblyFromSource(options,
-                "class Update { static void Main(string[] a) { System.IO.File.WriteAllText(\"args.txt\", string.Join(\" \", a)); } }").Errors.HasErrors);
+            var folder = Helpers.NewFolder();
+            Helpers.CompileProgram(Path.Combine(folder, "AutoUpdate.exe"),
+                "class Update { static void Main(string[] a) { System.IO.File.WriteAllText(\"args.txt\", string.Join(\" \", a)); } }");
             Environment.CurrentDirectory = folder;
             Updater.StartInstaller("Autogen.NET.exe");
             var args = Path.Combine(folder, "args.txt");

@@ -206,11 +206,12 @@ namespace Autogen.Tests
                 Assert.Equal(ProcessError.None, conn.Process(Expect("ef\r")));
                 log.Resume();
                 Assert.Equal(ProcessError.None, conn.Process(Expect("gh\r")));
+                log.Pause();
                 log.Stop();
 
                 // Process may return before a reply's last byte is logged, so only letters count.
                 Assert.Equal("abgh", string.Concat(log.Logged.ConvertAll(o => (char)(byte)o)).Replace("\r", ""));
-                Assert.Equal("Start Pause Resume Pause Resume Stop", string.Join(" ", states));
+                Assert.Equal("Start Pause Resume Pause Resume Pause Stop", string.Join(" ", states));
             }
         }
 

@@ -93,7 +93,8 @@ namespace Talrenix.Communications
         }
 
         /// <summary>
-        /// A non-null _handler means listening is active, which makes Start and Stop idempotent.
+        /// A non-null _handler means listening is active, which makes Start idempotent. Stop also
+        /// stops a paused logger, whose _handler is already cleared.
         /// </summary>
         public void Start()
         {
@@ -106,7 +107,7 @@ namespace Talrenix.Communications
 
         public void Stop()
         {
-            if (_handler == null)
+            if (_handler == null && _state != LogState.Pause)
                 return;
 
             StopListening();

@@ -214,7 +214,7 @@ namespace Talrenix.Autogen
         /// </summary>
         private void OnPortRefresh(object sender, EventArgs e)
         {
-            if (_isAutoStartOnConnect)
+            if (_isAutoStartOnConnect || !_btnStart.Enabled)
                 return;
 
             var ports = new List<string>();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
 using Talrenix.Autogen;
 using Talrenix.Communications;
@@ -51,6 +52,24 @@ namespace Autogen.Tests
                     Application.DoEvents();
                     Assert.Equal("FTB", Helpers.Field<ComboBox>(form, "_cmbTarget").SelectedItem);
                 }
+            }
+        }
+
+        [Fact]
+        public void DeviceListIsKeptWhileStartIsDisabled()
+        {
+            using (var device = new DeviceStandIn())
+            using (var form = new MainForm())
+            {
+                Environment.SetEnvironmentVariable("FTD2XX_DEVICES", "FTA=" + device.Port);
+                Talrenix.Autogen.Autogen.Registry.AC.ConnectionType = (int)ConnectionType.Usb;
+                form.Show();
+                form.Controller.Open(Helpers.Data("data/CFM35089V1_v105.S19"));
+                Helpers.Field<Button>(form, "_btnStart").Enabled = false;
+
+                Environment.SetEnvironmentVariable("FTD2XX_DEVICES", "FTB=" + device.Port + ",FTA=" + device.Port);
+                Helpers.Call(form.Controller, "OnPortRefresh", null, EventArgs.Empty);
+                Assert.Equal(new object[] { "FTA" }, Helpers.Field<ComboBox>(form, "_cmbTarget").Items.Cast<object>());
             }
         }
     }

@@ -71,7 +71,7 @@ namespace Autogen.Tests
             var idle = new SocketServer();
             idle.Start();
             idle.Dispose();
-            using (var udp = new UdpClient(SocketServer.UdpPort)) { }
+            Assert.DoesNotContain(":" + SocketServer.UdpPort.ToString("X4") + " ", File.ReadAllText("/proc/net/udp"));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using Talrenix.Autogen;
 using Talrenix.Communications;
@@ -9,9 +11,17 @@ namespace Autogen.Tests
     /// <summary>
     /// Runs against the device stand-in on a pseudo-terminal; needs stubs/libptymodem.so preloaded.
     /// </summary>
-    public class SerialTests
+    public class SerialTests : IDisposable
     {
         const string Port = "/dev/ttyUSB77";
+
+        /// <summary>
+        /// The killed stand-in leaves its link behind, which would show in every port list.
+        /// </summary>
+        public void Dispose()
+        {
+            File.Delete(Port);
+        }
 
         [Fact]
         public void FirmwareWrittenOverSerialPassesWithEveryRecordSent()

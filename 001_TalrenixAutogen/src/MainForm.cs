@@ -28,6 +28,8 @@ namespace Talrenix.Autogen
             _controller.BypassValidation += (sender, bypass) => _controller.IsTargValidationBypassed = bypass;
             Disposed += (sender, e) => _controller.Dispose();
 
+            string file = null;
+            bool unattended = false;
             for (int i = 0; i < args.Length; i++)
             {
                 ConnectionInfo info;
@@ -46,14 +48,23 @@ namespace Talrenix.Autogen
                         info.ConnType = ConnectionType.Ethernet;
                         break;
                     case "-unattended":
-                        Shown += (sender, e) => _controller.StartUnattended();
+                        unattended = true;
                         continue;
                     default:
-                        _controller.Open(Path.GetFullPath(args[i]));
+                        file = Path.GetFullPath(args[i]);
                         continue;
                 }
                 _controller.ConnectionArgs = new ConnectEventArgs(info, false);
             }
+
+            // After the controller's own Shown handler, so the file's lines follow the "started" one.
+            Shown += (sender, e) =>
+            {
+                if (file != null)
+                    _controller.Open(file);
+                if (unattended)
+                    _controller.StartUnattended();
+            };
         }
 
         public FormController Controller

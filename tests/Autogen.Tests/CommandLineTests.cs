@@ -19,7 +19,8 @@ namespace Autogen.Tests
             {
                 form.Show();
                 Application.DoEvents();
-                Assert.Contains("File: CFM35089V1_v105.S19", Helpers.Field<RichTextBox>(form, "_txtHistory").Text);
+                var history = Helpers.Field<RichTextBox>(form, "_txtHistory").Text;
+                Assert.InRange(history.IndexOf("File: CFM35089V1_v105.S19"), history.IndexOf(" started at ") + 1, history.Length);
                 Assert.Equal("Ethernet", Helpers.Field<ComboBox>(form, "_cmbType").Text);
                 Assert.Equal("127.0.0.1", Helpers.Field<ComboBox>(form, "_cmbTarget").Text);
             }

@@ -13,8 +13,19 @@ namespace Talrenix.Communications
     {
         // Configuration: where the probes go; a run on one machine points them at 127.0.0.1.
 
-        public static IPAddress LantronixGroupAddress = IPAddress.Parse("255.255.255.255");      //EDS 2000
-        public static IPAddress DigiGroupAddress = IPAddress.Parse("224.0.5.128");              //ConnectPort X2000
+        private static IPAddress _lantronixGroupAddress = IPAddress.Parse("255.255.255.255");      //EDS 2000
+        private static IPAddress _digiGroupAddress = IPAddress.Parse("224.0.5.128");              //ConnectPort X2000
+
+        public static IPAddress LantronixGroupAddress
+        {
+            get { return _lantronixGroupAddress; }
+            set { _lantronixGroupAddress = value; }
+        }
+        public static IPAddress DigiGroupAddress
+        {
+            get { return _digiGroupAddress; }
+            set { _digiGroupAddress = value; }
+        }
         
         private class Packet : IDisposable
         {

@@ -68,6 +68,7 @@ namespace Talrenix.Communications
             _info = info;
             _autoConnect = autoConnect;
         }
+
         public ConnectEventArgs(ConnectionInfo info, bool autoConnect)
             : this(info.ConnType, info, autoConnect)
         {

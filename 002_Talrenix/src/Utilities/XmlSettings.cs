@@ -21,6 +21,7 @@ namespace Talrenix.Utilities
         private int _port;
         private int _type;
         private string _usbserial;
+        private bool _isdigimodule;
 
         public int BaudRate
         {
@@ -62,7 +63,11 @@ namespace Talrenix.Utilities
             get { return _usbserial; }
             set { _usbserial = value; }
         }
-        public bool IsDigiModule { get; set; }
+        public bool IsDigiModule
+        {
+            get { return _isdigimodule; }
+            set { _isdigimodule = value; }
+        }
     }
 
 

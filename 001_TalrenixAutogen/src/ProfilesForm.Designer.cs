@@ -54,14 +54,14 @@ namespace Talrenix.Autogen
             // _lblProfile
             // 
             this._lblProfile.Location = new System.Drawing.Point(12, 14);
-            this._lblProfile.Size = new System.Drawing.Size(110, 20);
+            this._lblProfile.Size = new System.Drawing.Size(140, 20);
             this._lblProfile.Text = "Profile:";
             this._lblProfile.Name = "_lblProfile";
             // 
             // _cboProfiles
             // 
             this._cboProfiles.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this._cboProfiles.Location = new System.Drawing.Point(128, 12);
+            this._cboProfiles.Location = new System.Drawing.Point(158, 12);
             this._cboProfiles.Size = new System.Drawing.Size(230, 21);
             this._cboProfiles.TabIndex = 0;
             this._cboProfiles.Name = "_cboProfiles";
@@ -69,13 +69,13 @@ namespace Talrenix.Autogen
             // _lblFileRegex
             // 
             this._lblFileRegex.Location = new System.Drawing.Point(12, 44);
-            this._lblFileRegex.Size = new System.Drawing.Size(110, 20);
+            this._lblFileRegex.Size = new System.Drawing.Size(140, 20);
             this._lblFileRegex.Text = "File pattern:";
             this._lblFileRegex.Name = "_lblFileRegex";
             // 
             // _txtFileRegex
             // 
-            this._txtFileRegex.Location = new System.Drawing.Point(128, 42);
+            this._txtFileRegex.Location = new System.Drawing.Point(158, 42);
             this._txtFileRegex.Size = new System.Drawing.Size(230, 20);
             this._txtFileRegex.TabIndex = 1;
             this._txtFileRegex.Name = "_txtFileRegex";
@@ -83,13 +83,13 @@ namespace Talrenix.Autogen
             // _lblBaudRate
             // 
             this._lblBaudRate.Location = new System.Drawing.Point(12, 72);
-            this._lblBaudRate.Size = new System.Drawing.Size(110, 20);
+            this._lblBaudRate.Size = new System.Drawing.Size(140, 20);
             this._lblBaudRate.Text = "Baud rate:";
             this._lblBaudRate.Name = "_lblBaudRate";
             // 
             // _txtBaudRate
             // 
-            this._txtBaudRate.Location = new System.Drawing.Point(128, 70);
+            this._txtBaudRate.Location = new System.Drawing.Point(158, 70);
             this._txtBaudRate.Size = new System.Drawing.Size(230, 20);
             this._txtBaudRate.TabIndex = 2;
             this._txtBaudRate.Name = "_txtBaudRate";
@@ -97,13 +97,13 @@ namespace Talrenix.Autogen
             // _lblStartCmd
             // 
             this._lblStartCmd.Location = new System.Drawing.Point(12, 100);
-            this._lblStartCmd.Size = new System.Drawing.Size(110, 20);
+            this._lblStartCmd.Size = new System.Drawing.Size(140, 20);
             this._lblStartCmd.Text = "Start command:";
             this._lblStartCmd.Name = "_lblStartCmd";
             // 
             // _txtStartCmd
             // 
-            this._txtStartCmd.Location = new System.Drawing.Point(128, 98);
+            this._txtStartCmd.Location = new System.Drawing.Point(158, 98);
             this._txtStartCmd.Size = new System.Drawing.Size(230, 20);
             this._txtStartCmd.TabIndex = 3;
             this._txtStartCmd.Name = "_txtStartCmd";
@@ -111,13 +111,13 @@ namespace Talrenix.Autogen
             // _lblRxTimeout
             // 
             this._lblRxTimeout.Location = new System.Drawing.Point(12, 128);
-            this._lblRxTimeout.Size = new System.Drawing.Size(110, 20);
+            this._lblRxTimeout.Size = new System.Drawing.Size(140, 20);
             this._lblRxTimeout.Text = "Receive timeout (ms):";
             this._lblRxTimeout.Name = "_lblRxTimeout";
             // 
             // _txtRxTimeout
             // 
-            this._txtRxTimeout.Location = new System.Drawing.Point(128, 126);
+            this._txtRxTimeout.Location = new System.Drawing.Point(158, 126);
             this._txtRxTimeout.Size = new System.Drawing.Size(230, 20);
             this._txtRxTimeout.TabIndex = 4;
             this._txtRxTimeout.Name = "_txtRxTimeout";
@@ -125,13 +125,13 @@ namespace Talrenix.Autogen
             // _lblStxChar
             // 
             this._lblStxChar.Location = new System.Drawing.Point(12, 156);
-            this._lblStxChar.Size = new System.Drawing.Size(110, 20);
+            this._lblStxChar.Size = new System.Drawing.Size(140, 20);
             this._lblStxChar.Text = "STX character:";
             this._lblStxChar.Name = "_lblStxChar";
             // 
             // _txtStxChar
             // 
-            this._txtStxChar.Location = new System.Drawing.Point(128, 154);
+            this._txtStxChar.Location = new System.Drawing.Point(158, 154);
             this._txtStxChar.Size = new System.Drawing.Size(230, 20);
             this._txtStxChar.TabIndex = 5;
             this._txtStxChar.Name = "_txtStxChar";
@@ -139,13 +139,13 @@ namespace Talrenix.Autogen
             // _lblExpert
             // 
             this._lblExpert.Location = new System.Drawing.Point(12, 184);
-            this._lblExpert.Size = new System.Drawing.Size(110, 20);
+            this._lblExpert.Size = new System.Drawing.Size(140, 20);
             this._lblExpert.Text = "Expert mode:";
             this._lblExpert.Name = "_lblExpert";
             // 
             // _radExpertOn
             // 
-            this._radExpertOn.Location = new System.Drawing.Point(128, 182);
+            this._radExpertOn.Location = new System.Drawing.Point(158, 182);
             this._radExpertOn.Size = new System.Drawing.Size(60, 20);
             this._radExpertOn.TabIndex = 6;
             this._radExpertOn.Text = "On";
@@ -154,7 +154,7 @@ namespace Talrenix.Autogen
             // _radExpertOff
             // 
             this._radExpertOff.Checked = true;
-            this._radExpertOff.Location = new System.Drawing.Point(194, 182);
+            this._radExpertOff.Location = new System.Drawing.Point(224, 182);
             this._radExpertOff.Size = new System.Drawing.Size(60, 20);
             this._radExpertOff.TabIndex = 7;
             this._radExpertOff.Text = "Off";
@@ -163,7 +163,7 @@ namespace Talrenix.Autogen
             // _cmdOK
             // 
             this._cmdOK.DialogResult = System.Windows.Forms.DialogResult.OK;
-            this._cmdOK.Location = new System.Drawing.Point(172, 218);
+            this._cmdOK.Location = new System.Drawing.Point(202, 218);
             this._cmdOK.Size = new System.Drawing.Size(90, 26);
             this._cmdOK.TabIndex = 8;
             this._cmdOK.Text = "OK";
@@ -172,7 +172,7 @@ namespace Talrenix.Autogen
             // _cmdCancel
             // 
             this._cmdCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-            this._cmdCancel.Location = new System.Drawing.Point(268, 218);
+            this._cmdCancel.Location = new System.Drawing.Point(298, 218);
             this._cmdCancel.Size = new System.Drawing.Size(90, 26);
             this._cmdCancel.TabIndex = 9;
             this._cmdCancel.Text = "Cancel";
@@ -182,7 +182,7 @@ namespace Talrenix.Autogen
             // 
             this.AcceptButton = this._cmdOK;
             this.CancelButton = this._cmdCancel;
-            this.ClientSize = new System.Drawing.Size(370, 256);
+            this.ClientSize = new System.Drawing.Size(400, 256);
             this.Controls.Add(this._lblProfile);
             this.Controls.Add(this._cboProfiles);
             this.Controls.Add(this._lblFileRegex);

@@ -93,8 +93,8 @@ namespace Talrenix.Communications
         }
 
         /// <summary>
-        /// A non-null _handler means listening is active, which makes Start idempotent. Stop also
-        /// stops a paused logger, whose _handler is already cleared.
+        /// A non-null _handler means listening is active, which makes Start idempotent. Stop does
+        /// nothing only once stopped, so it also stops a paused logger.
         /// </summary>
         public void Start()
         {
@@ -107,7 +107,7 @@ namespace Talrenix.Communications
 
         public void Stop()
         {
-            if (_handler == null && _state != LogState.Pause)
+            if (_state == LogState.Stop)
                 return;
 
             StopListening();

@@ -204,7 +204,7 @@ namespace Talrenix.PcControls.trunk
         
         private void FillEthernetConnections()
         {
-            _dictionary.Add(RM.GetString("ip_SelectAdapter"), "0");
+            _dictionary.Add(RM == null ? "Select Adapter" : RM.GetString("ip_SelectAdapter"), "0");
             _cmbAdaptersIPs.Items.Clear();
             NetworkInterface[] devs = NetworkInterface.GetAllNetworkInterfaces();
           

@@ -112,7 +112,7 @@ namespace Talrenix.Autogen
         }
         
         /// <summary>
-        /// Not currently used
+        /// Kept from the Settings dialog's Error summary box.
         /// </summary>
         public bool ErrorSummary
         {

@@ -538,7 +538,7 @@ namespace Talrenix.Autogen
                 if (HistoryFocus != null)
                     HistoryFocus(this, EventArgs.Empty);
             }
-            else if (_cancelButtonState == true)
+            else if (isCancel == false && _cancelButtonState == true)
             {
                 _cancelButtonState = false;
                 _btnCancel.Text = "Close";
@@ -557,8 +557,7 @@ namespace Talrenix.Autogen
                 return;
             }
 
-            // Stays true after the first record is written; nothing in the code shown ever sets it
-            // back to false.
+            // Set back to false by Reset when the run ends.
             _isWriting = true;
             // e.Index must stay within the range set by _progress.Maximum, which Open sets to
             // _firmware.Count, or ProgressBar throws.
@@ -691,10 +690,9 @@ namespace Talrenix.Autogen
                 }
             }
 
-            // If no configuration was found, Autogen.CF still holds the previous file's
-            // configuration, or null on the first open. The error returned here replaces the
-            // "Unrecognized" text.
-            _firmware = Autogen.GenerateFirmware(Autogen.CF.STX, filename, out error);
+            // Without a configuration no records are made, so the error stays and Start stays
+            // disabled.
+            _firmware = CurrentConfig == null ? new List<Instruction>() : Autogen.GenerateFirmware(Autogen.CF.STX, filename, out error);
             _progress.Maximum = _firmware.Count;
 
             // reset
@@ -806,8 +804,16 @@ namespace Talrenix.Autogen
             }
             else if (_cmbType.SelectedIndex == (int)PortType.Ethernet)
             {
-                // IPAddress.Parse throws on text that is not an address; nothing here catches it.
-                connInfo.IPAddress = System.Net.IPAddress.Parse(_cmbTarget.Text);
+                IPAddress ip;
+                if (IPAddress.TryParse(_cmbTarget.Text, out ip) == false)
+                {
+                    MessageBox.Show("Please enter a device IP address: select Ethernet again.", "Autogen.NET",
+                        MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    _cmbTarget.Focus();
+                    return;
+                }
+
+                connInfo.IPAddress = ip;
                 connInfo.TcpPort = _digiPort;
                 connInfo.ConnType = Talrenix.Communications.ConnectionType.Ethernet;
             }
@@ -931,13 +937,18 @@ namespace Talrenix.Autogen
                            continue;
 
                         }
-                        else if (comErr != null)
+                        else
                         {
+                            // Without comErr the failure was an exception, already shown by
+                            // OnAutogen_ExceptionThrown.
                             conn.Close();
-                            UpdateHistory(comErr, Color.Red);
+                            if (comErr != null)
+                            {
+                                UpdateHistory(comErr, Color.Red);
 
-                            MessageBox.Show(comErr, "Autogen.NET", MessageBoxButtons.OK,
-                             MessageBoxIcon.Warning);
+                                MessageBox.Show(comErr, "Autogen.NET", MessageBoxButtons.OK,
+                                 MessageBoxIcon.Warning);
+                            }
                             Reset();
                             break;
                         }
@@ -1334,6 +1345,7 @@ namespace Talrenix.Autogen
         /// </summary>
         void Reset()
         {
+            _isWriting = false;
             Autogen.ForceExpertCmdOn = false;
             // EnableStartButton enables Cancel before SwitchCloseToCancel(false) turns it into
             // Close.

@@ -33,6 +33,7 @@ namespace Talrenix.Autogen
             _numericUgPause.Value = Autogen.Registry.StartCommandTimeout;
             _numericErrorRetry.Value = Autogen.Registry.ErrorRetry;
             _chkExpertMode.Checked = Autogen.Registry.ExpertCommand;
+            _chkErrors.Checked = Autogen.Registry.ErrorSummary;
             // A forced auto-detect in CF overrides the saved setting; the box is then shown
             // checked and locked.
             _chkAutoPower.Checked = Autogen.Registry.AutoPower || Autogen.CF.ForceAutoDetectPower == true;
@@ -73,7 +74,7 @@ namespace Talrenix.Autogen
             Autogen.Registry.ExpertCommand = _chkExpertMode.Checked;
             Autogen.Registry.AutoPower = _chkAutoPower.Checked;
             Autogen.Registry.ErrorRetry = (int)_numericErrorRetry.Value;
-            // The errors box is never saved.
+            Autogen.Registry.ErrorSummary = _chkErrors.Checked;
             Autogen.Registry.Save();
         }
 

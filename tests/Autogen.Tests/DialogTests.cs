@@ -50,6 +50,10 @@ namespace Autogen.Tests
                 Assert.Equal("115200", Helpers.Field<TextBox>(form, "_txtBaudRate").Text);
                 Assert.Equal("1000", Helpers.Field<TextBox>(form, "_txtRxTimeout").Text);
             }
+
+            // The first profile is the one that binding has already selected.
+            using (var form = new ProfilesForm(Helpers.Find("CFM35089V1_v105.S19")))
+                Assert.Equal("^CFM35089.*\\.S", Helpers.Field<TextBox>(form, "_txtFileRegex").Text);
         }
     }
 }

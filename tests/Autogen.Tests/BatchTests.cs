@@ -183,6 +183,11 @@ namespace Autogen.Tests
                 executor.Detach(conn);
                 Assert.Equal(0, executor.Count);
                 Assert.False(conn.Connected);
+
+                var links = new[] { listener.Connect(), listener.Connect() };
+                Assert.True(executor.Attach(links));
+                executor.Clear();
+                Assert.False(links[0].Connected || links[1].Connected);
             }
         }
 
@@ -239,10 +244,22 @@ namespace Autogen.Tests
                 }
                 lock (counts)
                     Assert.Equal(new[] { 0, 1 }, counts);
+
+                // Started again while polling, only the new thread polls on.
+                var threads = new HashSet<int>();
+                PortPoller.PredicateHandler = () => { lock (threads) threads.Add(Thread.CurrentThread.ManagedThreadId); return true; };
+                PortPoller.Start(0);
+                Thread.Sleep(300);
+                PortPoller.Start(0);
+                Thread.Sleep(300);
+                lock (threads) threads.Clear();
+                Thread.Sleep(500);
+                lock (threads) Assert.Single(threads);
             }
             finally
             {
                 PortPoller.Stop();
+                PortPoller.PredicateHandler = null;
                 PortPoller.PortsChanged -= onChange;
             }
         }

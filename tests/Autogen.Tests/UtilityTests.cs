@@ -245,6 +245,7 @@ namespace Autogen.Tests
 
             Assert.Equal(new KeyType<int>("a", 1), new KeyType<int>("a", 1));
             Assert.NotEqual(new KeyType<int>("a", 1), new KeyType<int>("a", 2));
+            Assert.False(new KeyType<int>("a", 1).Equals(null));
             Assert.Equal(System.Drawing.Color.FromArgb(255, 228, 172, 95), Util.Invert(Util.LogoBlue()));
             var folder = Path.Combine(Helpers.NewFolder(), "sub");
             Util.CheckDirectoryExists(Path.Combine(folder, "file.txt"));

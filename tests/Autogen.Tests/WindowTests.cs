@@ -143,6 +143,9 @@ namespace Autogen.Tests
             var boxes = new ListBox[] { new ListBoxCustom(), new TrunkListBox() };
             boxes[0].Items.Add(new ListBoxItem("2101", "10.0.0.5", Color.Red));
             boxes[1].Items.Add(new TrunkListBoxItem("2101", "10.0.0.5", Color.Red));
+            // Items made without a colour are drawn in the box's own text colour.
+            boxes[0].Items.Add(new ListBoxItem(new NetworkAdapterAssignment(IPAddress.Loopback, "lo", "loopback"), "2101", "10.0.0.6", "00204A000001"));
+            boxes[1].Items.Add(new TrunkListBoxItem("127.0.0.1", "lo", "2101", "10.0.0.6", "00204A000001"));
             foreach (var box in boxes)
             {
                 Assert.Equal(DrawMode.OwnerDrawFixed, box.DrawMode);
@@ -154,6 +157,10 @@ namespace Autogen.Tests
                         draw.Invoke(box, new object[] { new DrawItemEventArgs(g, box.Font, new Rectangle(0, 0, 200, 20), 0, state) });
                         var colour = state == DrawItemState.None ? Color.Red : Color.Yellow;
                         Assert.True(HasColour(bitmap, colour), box.GetType().FullName + " " + state);
+
+                        g.Clear(Color.White);
+                        draw.Invoke(box, new object[] { new DrawItemEventArgs(g, box.Font, new Rectangle(0, 0, 200, 20), 1, DrawItemState.None, box.ForeColor, Color.White) });
+                        Assert.True(HasColour(bitmap, box.ForeColor), box.GetType().FullName + " without a colour");
                     }
                 box.Dispose();
             }
@@ -243,12 +250,13 @@ namespace Autogen.Tests
                     Assert.Equal(Color.Blue.ToArgb(), turned.GetPixel(1, 0).ToArgb());
                     for (int x = 0; x < 2; x++)
                         for (int y = 0; y < 3; y++)
-                            Assert.Equal(turned.GetPixel(x, y).ToArgb() & 0xFFFFFF, fast.GetPixel(x, y).ToArgb() & 0xFFFFFF);
+                            Assert.Equal(turned.GetPixel(x, y).ToArgb(), fast.GetPixel(x, y).ToArgb());
                 }
 
                 ImagingOps.ReplaceColor(original, Color.Red, Color.Green);
                 Assert.Equal(Color.Green.ToArgb(), original.GetPixel(0, 0).ToArgb());
                 Assert.Equal(Color.Blue.ToArgb(), original.GetPixel(2, 1).ToArgb());
+                Assert.Equal(0, original.GetPixel(1, 0).ToArgb());
             }
 
             using (var form = new Form())

@@ -6,9 +6,9 @@ namespace Talrenix.Communications
     public static class DigiDiscovery
     {
         /// <summary>
-        /// Reads length-prefixed segments starting 9 bytes past offset. Each segment is a length
-        /// byte followed by that many bytes. Parsing stops at the first segment that would overrun
-        /// offset+count or the buffer.
+        /// Reads the values of the type, length and value fields that follow the 8-byte header,
+        /// starting at the first field's length byte 9 bytes past offset. Parsing stops at the first
+        /// segment that would overrun offset+count or the buffer.
         /// </summary>
         public static IList<byte[]> ParseSegments(byte[] buffer, int offset, int count)
         {
@@ -27,8 +27,8 @@ namespace Talrenix.Communications
                 seg = new byte[length];
                 for (int j = 0; j < length; j++)
                     seg[j] = buffer[i + j + 1];
-                // Together with the loop's own increment, this jumps to the next length byte,
-                // skipping the length byte plus the payload.
+                // Together with the loop's own increment, this skips the length byte, the payload
+                // and the next field's type byte, landing on that field's length byte.
                 i += length + 1;
                 segList.Add(seg);
             }

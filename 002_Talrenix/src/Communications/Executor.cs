@@ -151,13 +151,14 @@ namespace Talrenix.Communications
         #endregion
 
         /// <summary>
-        /// Only open connections are closed, but the list is emptied either way.
+        /// Only open connections are closed, but the list is emptied either way. It runs from the
+        /// end, since a closed connection removes itself from the list.
         /// </summary>
         public void Clear()
         {
             lock (connections)
             {
-                for (int i = 0; i < connections.Count; i++)
+                for (int i = connections.Count - 1; i >= 0; i--)
                     if (connections[i].Connected)
                         connections[i].Close();
                 

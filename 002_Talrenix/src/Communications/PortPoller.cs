@@ -32,20 +32,22 @@ namespace Talrenix.Communications
 
         private static int _count = 0;
 
+        private static Thread _thread;
+
 
 
         /// <summary>Starts the polling thread, checking for port changes on a set interval.</summary>
         /// <param name="factor">A factor which delays the initial polling thread by a factor of the value of the <see cref="PollInterval"/> property.</param>
         public static void Start(double factor)
         {
-            // Stop only clears the flag. An earlier thread can still finish its current sleep and
-            // poll once more alongside the new thread.
+            // Stop only clears the flag. An earlier thread ends at its next loop check, since it is
+            // no longer the current one, but can still poll once more alongside the new thread.
             Stop();
             _running = true;
             // A count of -1 can never equal a real count, so the first CheckForChanges after Start
             // always raises PortsChanged.
             _count = -1;
-            var thread = new Thread(PollThread);
+            var thread = _thread = new Thread(PollThread);
             thread.IsBackground = true;
             thread.Priority = ThreadPriority.Lowest;
             thread.Start(factor);
@@ -129,7 +131,7 @@ namespace Talrenix.Communications
 
                 Thread.Sleep(PollInterval);
             }
-            while (_running);
+            while (_running && _thread == Thread.CurrentThread);
         }
 
         /// <summary>Polls the specified port for changes in serial/usb nodes.</summary>

@@ -168,9 +168,8 @@ namespace Talrenix.Communications
                         if (_evt != null)
                         {
                             // Setting the event wakes the hybrid thread out of WaitOne so that it
-                            // sees _running set to false and exits.
+                            // sees _running set to false, exits and closes the event.
                             _evt.Set();
-                            _evt.Close();
                         }
                         GC.ReRegisterForFinalize(_port.BaseStream);
                         _port.DiscardInBuffer();
@@ -296,6 +295,12 @@ namespace Talrenix.Communications
                     }
                 }
             }
+
+            // Under the port lock, so a receive handler is not part of the way to its Set.
+            lock (_port)
+            {
+                _evt.Close();
+            }
         }
 
         private void OnDataReceivedHybrid(object sender, SerialDataReceivedEventArgs e)
@@ -320,8 +325,9 @@ namespace Talrenix.Communications
                    TriggerExceptionThrown(x, ExceptionEventArgs.ExceptionType.Receive);
                 }
                 // This runs even after a read error, so the consumer still drains whatever was
-                // queued before the failure.
-                _evt.Set();
+                // queued before the failure. After Close the hybrid thread may have closed the event.
+                if (_running)
+                    _evt.Set();
             }
         }
 

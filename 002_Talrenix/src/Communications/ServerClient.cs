@@ -44,12 +44,12 @@ namespace Talrenix.Communications
         /// <summary>Disposes the ServerClient object.</summary>
         public void Dispose()
         {
-            // A socket that is already disconnected is never closed by this method.
+            // A socket that is already disconnected is closed without a shutdown.
             if (_s.Connected)
             {
                 _s.Shutdown(SocketShutdown.Both);
-                _s.Close();
             }
+            _s.Close();
             GC.SuppressFinalize(this);
         }
     }

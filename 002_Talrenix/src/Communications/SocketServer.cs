@@ -132,8 +132,10 @@ namespace Talrenix.Communications
                 if (server == null)
                     return;
 
-                ServerClient client = new ServerClient(server.EndAccept(ar));
+                // The next accept is started first, so a connection that fails to be accepted does
+                // not stop the server.
                 server.BeginAccept(_cacheAcceptCallback, null);
+                ServerClient client = new ServerClient(server.EndAccept(ar));
 
                 if (client.Socket.Connected)
                     client.Socket.BeginReceive(client.Buffer, 0, client.Buffer.Length, SocketFlags.None, _cacheClientReceiveCallback, client);
@@ -462,7 +464,18 @@ namespace Talrenix.Communications
                     if (socket == null)
                         return;
 
-                    int count = socket.EndReceiveFrom(ar, ref _groupendpoint);
+                    int count = 0;
+                    try
+                    {
+                        count = socket.EndReceiveFrom(ar, ref _groupendpoint);
+                    }
+                    // A failed receive, such as a reply that went to a closed port, still starts the
+                    // next one below.
+                    catch (SocketException e)
+                    {
+                        SocketServer.WriteException(e);
+                    }
+                    EndPoint sender = _groupendpoint;
 
                     byte[] buf = new byte[count];
                     Buffer.BlockCopy(_buffer, 0, buf, 0, buf.Length);
@@ -474,7 +487,7 @@ namespace Talrenix.Communications
                     if (String.Equals(s, GetDeviceList))
                     {
                         byte[] doc = _handler();
-                        socket.BeginSendTo(doc, 0, doc.Length, SocketFlags.None, _groupendpoint, new AsyncCallback(OnUdpSendToCallback), null);
+                        socket.BeginSendTo(doc, 0, doc.Length, SocketFlags.None, sender, new AsyncCallback(OnUdpSendToCallback), null);
                     }
                 }
                 catch (Exception e)

@@ -65,8 +65,8 @@ namespace Talrenix.Communications
 				socket.EndConnect(async);
 				if (socket.Connected)
 				{
-					socket.BeginReceive(_buffer, 0, BufferSize, SocketFlags.None, OnDataReceived, socket);
 					_socket = socket;
+					socket.BeginReceive(_buffer, 0, BufferSize, SocketFlags.None, OnDataReceived, socket);
 					_connectWait.Set();
 				}
 				else { forceClose = true; }

@@ -417,9 +417,9 @@ namespace Talrenix.Communications
             {
                 isDigiConnected = CloseConnection(ipAddress, out lastConnectedIP);
             }
-            // CloseConnection returns false for a connection held elsewhere, so this branch can
-            // run only when the holder is local. In that case isConnUsed stays false.
-            if (isDigiConnected && !string.IsNullOrWhiteSpace(lastConnectedIP))
+            // CloseConnection returns false for a connection held elsewhere, but still names its
+            // holder, which decides here.
+            if (!string.IsNullOrWhiteSpace(lastConnectedIP))
             {
                 bool isConnLocal = false;
                 string[] localIPs = GetLocalIPAddress();

@@ -335,7 +335,7 @@ namespace Talrenix.Communications
                 // stored configuration.
                 if (response != null) { Write(telntClient, CVStr(SetupOpt.Exit_Without_Save) + Environment.NewLine); }
             }
-            return settings.MAC;
+            return (LastError == null && !string.IsNullOrWhiteSpace(response)) ? settings.MAC : null;
         }
 
         private bool GetARP_TableEntries(Client telntClient, string ipAddress, out string connectedIP, out string deviceIP)

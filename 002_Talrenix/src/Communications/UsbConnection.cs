@@ -368,21 +368,26 @@ namespace Talrenix.Communications
 
 				if (NativeMethods.FT_SetBaudRate(_handle, _ft_baud) != FT_STATUS.FT_OK)
 				{
+					// A device that is open but not set up is closed again, so Open can be retried.
+					Close(true);
 					return false;
 				}
 
 				if (NativeMethods.FT_SetLatencyTimer(_handle, (byte)_ft_latency) != FT_STATUS.FT_OK)
 				{
+					Close(true);
 					return false;
 				}
 
 				if (NativeMethods.FT_SetTimeouts(_handle, (uint)ReceiveTimeout, (uint)SendTimeout) != FT_STATUS.FT_OK)
 				{
+					Close(true);
 					return false;
 				}
 
 				if (NativeMethods.FT_Purge(_handle, UsbConnection.FT_PURGE_RX | UsbConnection.FT_PURGE_TX) != FT_STATUS.FT_OK)
 				{
+					Close(true);
 					return false;
 				}
 
@@ -435,7 +440,7 @@ namespace Talrenix.Communications
 		}
 
 		/// <param name="readthread">Indicates whether the close call was made on account of a 
-		/// ReadThread failure in ReceiveSync and should not access the device in the purge or reset methods.</param>
+		/// ReadThread failure in ReceiveSync or of a failed Open, and should not access the device in the purge or reset methods.</param>
 		private void Close(bool readthread)
 		{
 			try

@@ -53,8 +53,8 @@ namespace Talrenix.Imaging
         {
             Bitmap nBitmap = new Bitmap(original.Height, original.Width);
 
-            BitmapData originalData = original.LockBits(new System.Drawing.Rectangle(0, 0, original.Width, original.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-            BitmapData bitmapData = nBitmap.LockBits(new System.Drawing.Rectangle(0, 0, nBitmap.Width, nBitmap.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            BitmapData originalData = original.LockBits(new System.Drawing.Rectangle(0, 0, original.Width, original.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            BitmapData bitmapData = nBitmap.LockBits(new System.Drawing.Rectangle(0, 0, nBitmap.Width, nBitmap.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
             // Both pointers walk pixels one after another, which relies on 32-bit rows having a
             // stride of exactly Width * 4 bytes.
@@ -103,7 +103,7 @@ namespace Talrenix.Imaging
         }
         public static unsafe void ReplaceColor(Bitmap bitmap, Color oldColor, Color newColor)
         {
-            BitmapData data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+            BitmapData data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             Pixel* pPixel = (Pixel*)data.Scan0.ToPointer();
             // The loop counters are not used as coordinates. The pointer advances linearly, so
             // every one of the Width * Height pixels is visited exactly once.

@@ -54,8 +54,7 @@ namespace Talrenix.PcControls
         /// </summary>
         public ListBoxItem(NetworkAdapterAssignment netAdapter, string tcpPort, string tcpIP, string macAddress)
         {
-            // ItemForecolor stays at its default here, which DrawString is then given as the brush
-            // colour.
+            // ItemForecolor stays empty here, so the item is drawn in the list box's text colour.
             NetAdapter = netAdapter;
             TcpPort = tcpPort;
             IPAddress = tcpIP;
@@ -128,16 +127,19 @@ namespace Talrenix.PcControls
                 // Find spot to draw the color and text.
                 
                 
-                Brush brush = new SolidBrush(item.ItemForecolor);
-
-                // If selected.. set text color.
-                if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
+                using (Brush itemBrush = new SolidBrush(item.ItemForecolor.IsEmpty ? e.ForeColor : item.ItemForecolor))
                 {
-                    // The selected item is drawn in yellow over the selection background, ignoring
-                    // the item's own colour.
-                    brush = Brushes.Yellow;
+                    Brush brush = itemBrush;
+
+                    // If selected.. set text color.
+                    if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
+                    {
+                        // The selected item is drawn in yellow over the selection background,
+                        // ignoring the item's own colour.
+                        brush = Brushes.Yellow;
+                    }
+                    e.Graphics.DrawString(item.ToString(), Font, brush, e.Bounds.X, e.Bounds.Y);
                 }
-                e.Graphics.DrawString(item.ToString(), Font, brush, e.Bounds.X, e.Bounds.Y);
             }
         }
     }

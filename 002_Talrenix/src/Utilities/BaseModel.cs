@@ -113,11 +113,14 @@ namespace Talrenix.Utilities
 				ConnectionArgsChanged = null;
 				ConnectionStateChanged = null;
 				_cea = null;
-				// Set before Close wakes a waiting poll thread so it sees _disposed and leaves its
-				// loop.
+				// Wakes a waiting poll thread so it sees _disposed, leaves its loop and closes the
+				// handles itself; without a poll thread they are closed here.
 				_evt.Set();
-				_evt.Close();
-				_connectedevt.Close();
+				if (!_pollrunning)
+				{
+					_evt.Close();
+					_connectedevt.Close();
+				}
 				Dispose(true);
 				GC.SuppressFinalize(this);
 
@@ -317,7 +320,9 @@ namespace Talrenix.Utilities
 			{
 				// Returns early when _evt is signaled by new arguments or by Dispose.
 				_evt.WaitOne(_pollinterval);
-				if (_cea == null)
+				// Read once, since Dispose or ConnectionArgs may clear _cea on another thread.
+				ConnectEventArgs cea = _cea;
+				if (cea == null)
 				{
                     Disconnect();
 					_idresponse = null;
@@ -335,7 +340,7 @@ namespace Talrenix.Utilities
 						// activity resets the _tickcount. Double check that
 						// there is an _idresponse from the initial connect
 						// so that we call Disconnect and reset the status.
-						if (_cea.ConnectionInfo.IsActive() && _idresponse != null)
+						if (cea.ConnectionInfo.IsActive() && _idresponse != null)
 						{
 							_pollfails = 0;
 							continue;
@@ -376,6 +381,7 @@ namespace Talrenix.Utilities
 								Disconnect();
 								_idresponse = null;
 								TriggerConnectionStateChangedEvent(ConnectionState.Disconnected, ConnectError.None);
+								_pollfails = 0;
 							}
 						}
 					}
@@ -386,7 +392,7 @@ namespace Talrenix.Utilities
 				// a connect event.
 				else
 				{	
-					if (ConnectHandler(this, _cea))
+					if (ConnectHandler(this, cea))
 						TriggerPollStatusEvent(PollStatus.Online);
 					else
 					{
@@ -396,6 +402,12 @@ namespace Talrenix.Utilities
                         IsTcpConnAlreadyInUse();
 					}
 				}
+			}
+
+			if (_disposed)
+			{
+				_evt.Close();
+				_connectedevt.Close();
 			}
 		}
 
@@ -409,12 +421,13 @@ namespace Talrenix.Utilities
 			string theirprgmIPAddr = "";
 			bool call_telnet = false;
 			bool connclosed = false;
+			ConnectEventArgs cea = _cea;
 
-			if (_cea != null)
+			if (cea != null)
 			{
-				if (_cea.ConnectionInfo.IPAddress != null)
+				if (cea.ConnectionInfo.IPAddress != null)
 				{
-					if (_cea.ConnectionInfo.TcpPort != 10001) //external connection
+					if (cea.ConnectionInfo.TcpPort != 10001) //external connection
 					{
 						call_telnet = true;
 					}
@@ -423,7 +436,7 @@ namespace Talrenix.Utilities
 
 			if (call_telnet)
 			{
-				connclosed = Telnet.UI.TelnetInterface.CloseConnection(_cea.ConnectionInfo.IPAddress.ToString(), out theirprgmIPAddr, false);
+				connclosed = Telnet.UI.TelnetInterface.CloseConnection(cea.ConnectionInfo.IPAddress.ToString(), out theirprgmIPAddr, false);
 			}
 
             if (connclosed)

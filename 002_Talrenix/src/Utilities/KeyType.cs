@@ -27,11 +27,13 @@ namespace Talrenix.Utilities
 
         /// <summary>
         /// Two keys are equal when both Key and Default match. A non-KeyType object is caught as a
-        /// cast failure, and a null obj ends in the catch too, so the result is false. A null
-        /// Default on this side throws NullReferenceException.
+        /// cast failure, and a null obj is never equal, so the result is false. A null Default on
+        /// this side throws NullReferenceException.
         /// </summary>
         public override bool Equals(object obj)
         {
+            if (obj == null)
+                return false;
             try
             {
                 KeyType<T> that = (KeyType<T>)obj;

@@ -30,9 +30,12 @@ namespace Talrenix.Utilities
         public void Enter()
         {
             // Counts first and then resets, so a waiter that arrives between the two steps may
-            // still pass.
-            Count = Interlocked.Increment(ref _count);
-            _evt.Reset();
+            // still pass. The lock keeps an Exit from setting the event between them.
+            lock (_evt)
+            {
+                Count = Interlocked.Increment(ref _count);
+                _evt.Reset();
+            }
         }
 
         /// <summary>
@@ -43,11 +46,14 @@ namespace Talrenix.Utilities
         public void Exit()
         {
             // Count records the value after the decrement. The event is set again when it reaches
-            // zero or below, or when another thread has changed _count since then.
-            Count = Interlocked.Decrement(ref _count);
-            if (Count <= 0 || Count < _count)
+            // zero or below; under the lock no Enter can change _count in between.
+            lock (_evt)
             {
-                _evt.Set();
+                Count = Interlocked.Decrement(ref _count);
+                if (Count <= 0 || Count < _count)
+                {
+                    _evt.Set();
+                }
             }
         }
 

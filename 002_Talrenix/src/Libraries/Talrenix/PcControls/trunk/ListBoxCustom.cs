@@ -85,8 +85,8 @@ namespace Talrenix.Libraries.Talrenix.PcControls.trunk
         }
 
         /// <summary>
-        /// Only this constructor sets a colour; the others leave the default empty colour, which
-        /// draws as transparent text.
+        /// Only this constructor sets a colour; the others leave the colour empty, which draws in
+        /// the list box's own text colour.
         /// </summary>
         public ListBoxItem(string tcpPort, string tcpIP, Color pColor)
         {
@@ -129,10 +129,13 @@ namespace Talrenix.Libraries.Talrenix.PcControls.trunk
             {
                 // The brush holds the text colour, not the background; selected rows draw in
                 // yellow text.
-                Brush brushBack = new SolidBrush(item.ItemForecolor);
-                if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
-                    brushBack = Brushes.Yellow;
-                e.Graphics.DrawString(item.ToString(), this.Font, brushBack, e.Bounds.X, e.Bounds.Y);
+                using (Brush itemBrush = new SolidBrush(item.ItemForecolor.IsEmpty ? e.ForeColor : item.ItemForecolor))
+                {
+                    Brush brushBack = itemBrush;
+                    if ((e.State & DrawItemState.Selected) == DrawItemState.Selected)
+                        brushBack = Brushes.Yellow;
+                    e.Graphics.DrawString(item.ToString(), this.Font, brushBack, e.Bounds.X, e.Bounds.Y);
+                }
             }
         }
         #endregion

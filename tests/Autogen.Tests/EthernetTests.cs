@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Talrenix.Autogen;
 using Talrenix.Communications;
 using Xunit;
@@ -25,6 +27,22 @@ namespace Autogen.Tests
                 Assert.True(result.Passed);
                 Assert.Equal(total, records);
             }
+        }
+
+        [Fact]
+        public void ConnectionResetByTheDeviceIsClosed()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var conn = ConnectionFactory.CreateTcpConnection(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            var closed = new ManualResetEvent(false);
+            conn.ConnectionClosed += (s, e) => closed.Set();
+            Assert.True(conn.Open());
+            using (var device = listener.AcceptSocket())
+                device.LingerState = new LingerOption(true, 0);
+            listener.Stop();
+            Assert.True(closed.WaitOne(5000));
+            Assert.False(conn.Connected);
         }
 
         [Theory]

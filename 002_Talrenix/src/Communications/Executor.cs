@@ -37,7 +37,7 @@ namespace Talrenix.Communications
                     {
                         connections.Add(i);
                         i.ObjectParsed += ObjectParsedEvent;
-                        i.ConnectionClosed += (sender, e) => { connections.Remove(sender as Connection); };
+                        i.ConnectionClosed += (sender, e) => { lock (connections) connections.Remove(sender as Connection); };
                     }
 
                     else
@@ -73,10 +73,16 @@ namespace Talrenix.Communications
             int[] tempSendTimeouts = TempSendTimeouts(sendTimeout);
             int[] tempReceiveTimeouts = TempReceiveTimeouts(receiveTimeout);
 
-            bool b = Execute(instructions);
-
-            RestoreReceiveTimeouts(tempReceiveTimeouts);
-            RestoreSendTimeouts(tempSendTimeouts);
+            bool b;
+            try
+            {
+                b = Execute(instructions);
+            }
+            finally
+            {
+                RestoreReceiveTimeouts(tempReceiveTimeouts);
+                RestoreSendTimeouts(tempSendTimeouts);
+            }
 
             return b;
         }

@@ -96,7 +96,9 @@ namespace Talrenix.Communications
 
 				if (_socket != null)
 				{
-					_socket.Shutdown(SocketShutdown.Both);
+					// A socket the peer has reset cannot be shut down, but is still closed.
+					try { _socket.Shutdown(SocketShutdown.Both); }
+					catch (SocketException) { }
 					_socket.Close();
 					_socket = null;
 					ConnectionClosedEvent();
@@ -174,9 +176,9 @@ namespace Talrenix.Communications
 					}
 				}
 			}
-			catch (SocketException se)
+			catch (SocketException)
 			{
-				if (se.ErrorCode == 0x2746) { Close(); }
+				Close();
 			}
 			catch (Exception ex)
 			{

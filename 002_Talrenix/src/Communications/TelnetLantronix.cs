@@ -167,6 +167,7 @@ namespace Talrenix.Communications
                         { IPAddress = (newSettings.IsAutoIP) ? "0.0.4.0" : newSettings.IPAddress, Gateway = newSettings.Gateway, Subnetmask = newSettings.SubnetMask, Port = TCP_PORT.ToString() };
                         ConnState = (int)NetworkState.NotReady;
                         isDone = SetConnectionIPs(telnetClient, ipAddress, config);
+                        if (LastError != null) { reply = LastError.Message; }
                         newIP = config.IPAddress;
                     }
                 }

@@ -320,6 +320,8 @@ namespace Talrenix.Imaging
         // switched off.
         if (_stretch)
         {
+          _state.Graphics?.Dispose();
+          _state.Bitmap?.Dispose();
           _state.Bitmap = new Bitmap(400, 150);
           _state.Graphics = Graphics.FromImage(_state.Bitmap);
           _originalSize = new Rectangle(0, 0, _state.Bitmap.Width, _state.Bitmap.Height);

@@ -36,11 +36,11 @@ namespace Talrenix.PcControls
             InitializeComponent();
             _numInterval.DataBindings.Add("Enabled", _chkAutoRefresh, "Checked");
 
-            // Multi-instance categories are skipped, even when they match the search. Mono reports
-            // every category's type as Unknown, and those are listed.
+            // Multi-instance categories are listed per instance; one with no instance has no counter
+            // to read and is skipped. Mono reports every category's type as Unknown.
             foreach (var cat in PerformanceCounterCategory.GetCategories())
             {
-                if (cat.CategoryType != PerformanceCounterCategoryType.MultiInstance)
+                if (cat.CategoryType != PerformanceCounterCategoryType.MultiInstance || cat.GetInstanceNames().Length > 0)
                 {
                     PerformanceCounter[] counters;
                     var instances = cat.GetInstanceNames();

@@ -72,7 +72,7 @@ namespace Talrenix.PcControls {
 
 			control.Dock = DockStyle.Fill;
 
-			Rectangle workingArea = Screen.PrimaryScreen.Bounds;
+			Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
 			if (zoomForm.Width > workingArea.Width - 20 || zoomForm.Height > workingArea.Height - 20)
 				zoomForm.WindowState = FormWindowState.Maximized;
 

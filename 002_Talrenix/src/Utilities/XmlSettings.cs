@@ -178,7 +178,7 @@ namespace Talrenix.Utilities
             {
                 try
                 {
-                    using (FileStream fs = new FileStream(path, FileMode.Open))
+                    using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                         o = serializer.Deserialize(fs);
                 }
                 catch

@@ -87,7 +87,10 @@ namespace Talrenix.Communications.Digi
 				{
 					passer.Xml = xmlrequest;
 					passer.Request.BeginGetRequestStream(RequestCallback, passer);
-					return passer.Reset.WaitOne(timeout, false);
+					if (passer.Reset.WaitOne(timeout, false))
+						return true;
+					// An unanswered request is aborted, so it holds no connection to the device.
+					passer.Request.Abort();
 				}
 			}
 			catch { }

@@ -186,11 +186,11 @@ namespace Talrenix.Communications
 
                 if (index > 0)
                 {
-                    if (index > _devices.Count)
-                        return;
-
                     lock (_devices)
                     {
+                        if (index > _devices.Count)
+                            return;
+
                         ServerDevice d = _devices[index - 1];
                         d.Clients.Add(device);
 

@@ -117,8 +117,8 @@ namespace Talrenix.Communications
         {
             if (telntClient != null && telntClient.IsConnected)
             {
-                ConnState = (int)NetworkState.Close;
                 Write(telntClient, "RS");
+                ConnState = (int)NetworkState.Close;
                 return true;
             }
             return false;

@@ -1416,8 +1416,8 @@ namespace Talrenix.Imaging
         if (DragCanceled != null)
         {
           DragCanceled(this, new DragEventArgs(_dragStartValues.Target, _dragStartValues.LowerLimit, _dragStartValues.UpperLimit, _top));
-          Invalidate();
         }
+        Invalidate();
       }
       else
       {

@@ -146,6 +146,10 @@ namespace Talrenix.PcControls
                 components.Dispose();
             }
 
+            if (disposing)
+                foreach (ListViewItem item in _listview.Items)
+                    ((PerformanceCounter) item.Tag).Dispose();
+
             base.Dispose(disposing);
         }
 

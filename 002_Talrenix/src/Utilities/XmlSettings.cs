@@ -145,14 +145,13 @@ namespace Talrenix.Utilities
         }
 
         /// <summary>
-        /// Prefixes "copy-" to the file name. Replace changes every match of the name within the
-        /// path, so a folder with the same name is renamed too.
+        /// Prefixes "copy-" to the file name, in the same folder.
         /// </summary>
         private static string GetCopyPath(string path)
         {
             string[] splitpaths = path.Split(Path.DirectorySeparatorChar);
             string filename = splitpaths[splitpaths.Length - 1];
-            return path.Replace(filename, "copy-" + filename);
+            return Path.Combine(Path.GetDirectoryName(path), "copy-" + filename);
         }
 
         private static bool IsCreateCopy(string path)

@@ -259,7 +259,6 @@ namespace Autogen.Tests
             finally
             {
                 PortPoller.Stop();
-                PortPoller.PredicateHandler = null;
                 PortPoller.PortsChanged -= onChange;
             }
         }

@@ -149,9 +149,7 @@ namespace Talrenix.Utilities
         /// </summary>
         private static string GetCopyPath(string path)
         {
-            string[] splitpaths = path.Split(Path.DirectorySeparatorChar);
-            string filename = splitpaths[splitpaths.Length - 1];
-            return Path.Combine(Path.GetDirectoryName(path), "copy-" + filename);
+            return Path.Combine(Path.GetDirectoryName(path), "copy-" + Path.GetFileName(path));
         }
 
         private static bool IsCreateCopy(string path)

@@ -158,6 +158,8 @@ namespace Autogen.Tests
                         var colour = state == DrawItemState.None ? Color.Red : Color.Yellow;
                         Assert.True(HasColour(bitmap, colour), box.GetType().FullName + " " + state);
 
+                        if (state != DrawItemState.None)
+                            continue;
                         g.Clear(Color.White);
                         draw.Invoke(box, new object[] { new DrawItemEventArgs(g, box.Font, new Rectangle(0, 0, 200, 20), 1, DrawItemState.None, box.ForeColor, Color.White) });
                         Assert.True(HasColour(bitmap, box.ForeColor), box.GetType().FullName + " without a colour");

@@ -169,7 +169,7 @@ namespace Talrenix.Autogen
             return _cfmBauds.Count > 0;
         }
 
-        public static Connection GetConnction()
+        public static Connection GetConnection()
         {
             return _connection;
         }
@@ -977,11 +977,11 @@ namespace Talrenix.Autogen
                                 }
                                 else
                                 {
-                                    rcvStatus = EvaluateReponse(_conn.ReceivedData);
+                                    rcvStatus = EvaluateResponse(_conn.ReceivedData);
                                  
-                                    if (Autogen.CF.IgnoreChecksm != null)
+                                    if (Autogen.CF.IgnoreChecksum != null)
                                     {
-                                        if (Autogen.CF.IgnoreChecksm == true)
+                                        if (Autogen.CF.IgnoreChecksum == true)
                                         {
                                             rcvStatus = AGErrorCodes.Ignore;
                                         }
@@ -1123,7 +1123,7 @@ namespace Talrenix.Autogen
         /// <param name="response">The <see cref="System.Collections.Generic.List{T}"/>
         /// object containing the device response to evaluate.</param>
         /// <returns>An <see cref="AGErrorCodes"/> enumeration member.</returns>
-        static AGErrorCodes EvaluateReponse(List<byte> response)
+        static AGErrorCodes EvaluateResponse(List<byte> response)
         {
             if (response != null)
             {

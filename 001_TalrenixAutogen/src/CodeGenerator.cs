@@ -34,11 +34,11 @@ namespace Talrenix.Autogen
         /// <summary>
         /// Get the generated callback method contained in the specified assembly.
         /// </summary>
-        /// <param name="assmebly">The assmebly containing the callback.</param>
+        /// <param name="assembly">The assembly containing the callback.</param>
         /// <returns>An anonymous method ready to use as a callback.</returns>
-        private static PredicateEventHandler<ResponseEventArgs> GetGeneratedMethod(Assembly assmebly)
+        private static PredicateEventHandler<ResponseEventArgs> GetGeneratedMethod(Assembly assembly)
         {
-            foreach (MethodInfo info in assmebly.GetTypes()[0].GetMethods())// the first type contains our callback method
+            foreach (MethodInfo info in assembly.GetTypes()[0].GetMethods())// the first type contains our callback method
             {
                 if (info.ReturnType == typeof(bool))
                 {

@@ -31,7 +31,7 @@ namespace Talrenix.Autogen {
         /// </summary>
         private bool? _autodetectpower;
         private bool? _forceAutoDetect;
-        private bool? _ignoreChecksm;
+        private bool? _ignoreChecksum;
 
         public const string EXPERT_CMD = "EX";
         public const string CFM_ID_CMD = "PF001";
@@ -104,9 +104,9 @@ namespace Talrenix.Autogen {
             set { _forceAutoDetect = value; }
         }
 
-        public bool? IgnoreChecksm {
-            get { return _ignoreChecksm; }
-            set { _ignoreChecksm = value; }
+        public bool? IgnoreChecksum {
+            get { return _ignoreChecksum; }
+            set { _ignoreChecksum = value; }
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Talrenix.Autogen {
             public const string Name = "name";
             public const string STX = "stx";
             public const string StartCommand = "startcmd";
-            public const string IgnoreChecksm = "ignorechecksum";
+            public const string IgnoreChecksum = "ignorechecksum";
             public const string ExpertCommand = "expertcmd";
             public const string BaudRate = "baudrate";
             public const string RegexPattern = "regexpattern";
@@ -220,8 +220,8 @@ namespace Talrenix.Autogen {
                         case Tags.STX:
                             c.STX = (char)Byte.Parse(r.Value);
                             break;
-                        case Tags.IgnoreChecksm:
-                            c.IgnoreChecksm = Boolean.Parse(r.Value);
+                        case Tags.IgnoreChecksum:
+                            c.IgnoreChecksum = Boolean.Parse(r.Value);
                             break;
                         case Tags.StartCommand:
                             c.StartCommand = r.Value;

@@ -88,10 +88,10 @@ namespace Talrenix.Autogen
                 Autogen.LoadConfiguration(path);
             }
 
-            string path2 = Path.Combine(Application.StartupPath, "autogen-bauds.xml");
-            if (File.Exists(path2) == true)
+            string baudsPath = Path.Combine(Application.StartupPath, "autogen-bauds.xml");
+            if (File.Exists(baudsPath) == true)
             {
-                Autogen.LoadBaudrates(path2);
+                Autogen.LoadBaudrates(baudsPath);
             }
             
             // Autogen raises static events, so the handlers are removed before adding them again;
@@ -380,8 +380,8 @@ namespace Talrenix.Autogen
                     // With connInfo set, OnTypeChanged is unhooked here, so this assignment does
                     // not open the TCP/IP dialog and the address comes from the arguments.
                     _cmbType.SelectedIndex = (int)PortType.Ethernet;
-                    var ip2 = (connInfo != null) ? connInfo.IPAddress.ToString() : Autogen.Registry.AC.IPAddress;
-                    _cmbTarget.Items.Add(ip2);
+                    var ipAddress = (connInfo != null) ? connInfo.IPAddress.ToString() : Autogen.Registry.AC.IPAddress;
+                    _cmbTarget.Items.Add(ipAddress);
                     // Selects the address just added, which is the last item.
                     _cmbTarget.SelectedIndex = _cmbTarget.Items.Count - 1;
                     _digiPort = (connInfo != null) ? connInfo.TcpPort : Autogen.Registry.AC.TcpPort;
@@ -962,11 +962,11 @@ namespace Talrenix.Autogen
 
                             if (Autogen.CfmBauds != null)
                             {
-                                bool baudChanged, xmlChanged;
+                                bool baudChanged, bootVerChanged;
                                 if (Autogen.IsExpertModeRequired(connInfo.ConnType, serialcode, bootVersion, strbaudrate,
-                                    out baudChanged, out xmlChanged) == true)
+                                    out baudChanged, out bootVerChanged) == true)
                                 {
-                                    if (baudChanged || xmlChanged)
+                                    if (baudChanged || bootVerChanged)
                                     {
                                         Autogen.ForceExpertCmdOn = true;
                                         string detail = null;
@@ -976,7 +976,7 @@ namespace Talrenix.Autogen
                                             UpdateHistory(detail, Color.SteelBlue);
                                         }
 
-                                        if (xmlChanged)
+                                        if (bootVerChanged)
                                         {
                                             detail = string.Format("Expert Mode forced ON since bool-loader version will change");
                                             UpdateHistory(detail, Color.SteelBlue);

@@ -926,9 +926,9 @@ namespace Talrenix.Autogen
                         int receiveTimeout;
                         var slowErase = false;
                         
-                        if ((((byte[])_firmware[i].Command)[2] == 0x37) || 
-                            (((byte[])_firmware[i].Command)[2] == 0x38) || 
-                            (((byte[])_firmware[i].Command)[2] == 0x39))
+                        if ((_firmware[i].Command[2] == 0x37) || 
+                            (_firmware[i].Command[2] == 0x38) || 
+                            (_firmware[i].Command[2] == 0x39))
                         {
                             slowErase = true;
                             receiveTimeout = 500;
@@ -1131,7 +1131,7 @@ namespace Talrenix.Autogen
                 {
                     for (int i = (response.Count - 1); i >= 0; --i)
                     {
-                        if (response[i] == 0x3E)
+                        if (response[i] == (byte)AGErrorCodes.None)
                         {
                             if (i - 1 >= 0)
                             {

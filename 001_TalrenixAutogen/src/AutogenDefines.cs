@@ -14,7 +14,7 @@ namespace Talrenix.Autogen
     }
 
     /// <summary>
-    /// Timeouts as used by the settings dialog; OnDefaults repeats these numbers as literals.
+    /// The settings' defaults, which the settings dialog's Defaults button puts back.
     /// </summary>
     public static class AutogenDefaults
     {

@@ -19,12 +19,12 @@ namespace Talrenix.Autogen
         
         internal static string DirPath = AppDomain.CurrentDomain.BaseDirectory;
 		private string _usbserial = string.Empty;
-		private int _sendtimeout = 2000;
-		private int _receivetimeout = 1000;
+		private int _sendtimeout = AutogenDefaults.SendTimeout;
+		private int _receivetimeout = AutogenDefaults.ReceiveTimeout;
 		private int _pausetimeout;
-		private int _starttimeout = 15;
+		private int _starttimeout = AutogenDefaults.StartCommandTimeout;
 		private int _errorretry;
-        private bool _autopower = true;
+        private bool _autopower = AutogenDefaults.AutoPower;
         private bool _expertcommand;
         private bool _errorsummary;
         private string _lastPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.DesktopDirectory);

@@ -80,16 +80,15 @@ namespace Talrenix.Autogen
 
         void OnDefaults(object sender, EventArgs e)
         {
-            // Mirrors AutogenDefaults; change both together. The values only reach the registry if
-            // OK is pressed afterwards.
-            _numericPause.Value = 0;
-            _numericReceiveTimeout.Value = 1000;
-            _numericSendTimeout.Value = 2000;
-            _numericUgPause.Value = 15;
-            _numericErrorRetry.Value = 0;
-            _chkAutoPower.Checked = true;
-            _chkExpertMode.Checked = false;
-            _chkErrors.Checked = false;
+            // The values only reach the registry if OK is pressed afterwards.
+            _numericPause.Value = AutogenDefaults.PauseTimeout;
+            _numericReceiveTimeout.Value = AutogenDefaults.ReceiveTimeout;
+            _numericSendTimeout.Value = AutogenDefaults.SendTimeout;
+            _numericUgPause.Value = AutogenDefaults.StartCommandTimeout;
+            _numericErrorRetry.Value = AutogenDefaults.ErrorRetry;
+            _chkAutoPower.Checked = AutogenDefaults.AutoPower;
+            _chkExpertMode.Checked = AutogenDefaults.ExpertCommand;
+            _chkErrors.Checked = AutogenDefaults.ErrorSummary;
         }
 
     }

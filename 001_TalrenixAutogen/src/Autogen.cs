@@ -444,10 +444,8 @@ namespace Talrenix.Autogen
 
         public static Configuration Find(string filename)
         {
-            foreach (object o in Configs)
+            foreach (Configuration c in Configs)
             {
-                Configuration c = o as Configuration;
-                
                 if (c != null)
                 {
                     if (Regex.IsMatch(filename, c.RegexPattern,  RegexOptions.IgnoreCase))
@@ -487,10 +485,8 @@ namespace Talrenix.Autogen
                 oldVer = minFWVer;
             }
 
-            foreach (object obj in CfmBauds)
+            foreach (CfmBaudrate c in CfmBauds)
             {
-                CfmBaudrate c = obj as CfmBaudrate;
-
                 if (c != null)
                 {
                     if (String.Compare(newVer, c.FirmwareVer) >= 0)

@@ -44,7 +44,7 @@ namespace Talrenix.Autogen
                 {
                     ParameterInfo[] parametersInfos = info.GetParameters();
 
-                    if (parametersInfos.Length == 2 && parametersInfos[0].ParameterType == typeof(Object) & parametersInfos[1].ParameterType == typeof(ResponseEventArgs))
+                    if (parametersInfos.Length == 2 && parametersInfos[0].ParameterType == typeof(Object) && parametersInfos[1].ParameterType == typeof(ResponseEventArgs))
                     {
                         return (Delegate.CreateDelegate(typeof(PredicateEventHandler<ResponseEventArgs>), info)) as PredicateEventHandler<ResponseEventArgs>;
                     }
@@ -68,7 +68,7 @@ namespace Talrenix.Autogen
             parameters.ReferencedAssemblies.AddRange(referencedAssemblies);
             //get "using" part of the code
             int startOfClass = code.IndexOf("class ");
-            string[] lines = code.Substring(0, startOfClass).Split(new char[] { ";".ToCharArray()[0] });
+            string[] lines = code.Substring(0, startOfClass).Split(new char[] { ';' });
             foreach (string line in lines)
             {
                 if (line.IndexOf("using") > -1)

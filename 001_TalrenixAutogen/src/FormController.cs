@@ -194,7 +194,7 @@ namespace Talrenix.Autogen
                     }
                 }
 
-                UpdateHistory(string.Format(""));
+                UpdateHistory("");
                 _isAutoStartOnConnect = false;
 
                 if (!success)
@@ -306,7 +306,7 @@ namespace Talrenix.Autogen
             // A Windows shutdown skips the confirm prompt. Answering No keeps the form open and
             // programming carries on.
             if (Autogen.Running && e.CloseReason != CloseReason.WindowsShutDown && 
-                e.CloseReason != CloseReason.WindowsShutDown && Messages.SureCancel() == DialogResult.No)
+                Messages.SureCancel() == DialogResult.No)
             {
                 e.Cancel = true;
                 _parent.Activate();
@@ -972,13 +972,13 @@ namespace Talrenix.Autogen
                                         string detail = null;
                                         if (baudChanged)
                                         {
-                                            detail = string.Format("Expert Mode forced ON since baud rate will change");
+                                            detail = "Expert Mode forced ON since baud rate will change";
                                             UpdateHistory(detail, Color.SteelBlue);
                                         }
 
                                         if (bootVerChanged)
                                         {
-                                            detail = string.Format("Expert Mode forced ON since bool-loader version will change");
+                                            detail = "Expert Mode forced ON since bool-loader version will change";
                                             UpdateHistory(detail, Color.SteelBlue);
                                         }
                                     }
@@ -996,7 +996,7 @@ namespace Talrenix.Autogen
                                     {
                                         conn.Close();
 
-                                        var detail = string.Format("User cancelled programming.");
+                                        var detail = "User cancelled programming.";
                                         UpdateHistory(detail, Color.Black);
                                         MessageBox.Show(detail, "Autogen.NET", MessageBoxButtons.OK,
                                          MessageBoxIcon.Warning);
@@ -1008,7 +1008,7 @@ namespace Talrenix.Autogen
                             else
                             {
                                 // flag the user that the XML wasn't found, so expert mode is NOT forced ON for the user
-                                var detail = string.Format("Missing or corrupted baud rate XML file.");
+                                var detail = "Missing or corrupted baud rate XML file.";
                                 UpdateHistory(detail, Color.Red);
                             }
                         }

@@ -81,8 +81,7 @@ namespace Talrenix.Communications
         {
             for (int i = 0; i < Instructions.Length; ++i)
             {
-                ResponseEventArgs isra = new ResponseEventArgs(obj, Instructions[i]);
-                if (Instructions[i].ResponseHandler(sender, isra))
+                if (Instructions[i].ResponseHandler(sender, new ResponseEventArgs(obj, Instructions[i])))
                     Instructions[i].completed = true;
             }
 

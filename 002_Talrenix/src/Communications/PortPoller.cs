@@ -138,8 +138,8 @@ namespace Talrenix.Communications
         public static void CheckForChanges()
         {
             
-            int count2 = 0;
-            int count3 = 0;
+            int usbCount = 0;
+            int comCount = 0;
             IList<string> comports = null;
             IList<FT_DeviceInfo> usbports = null;
 
@@ -171,14 +171,14 @@ namespace Talrenix.Communications
                 else
                     comports = collect;
 
-                count3 = comports.Count;
+                comCount = comports.Count;
 
                 if (_checkUSB)
                 {
                     Exception x;
                     IList<FT_DeviceInfo> list = new List<FT_DeviceInfo>();
-                    var col2 = UsbConnection.GetDeviceList(out x);
-                    foreach (FT_DeviceInfo f in col2)
+                    var devices = UsbConnection.GetDeviceList(out x);
+                    foreach (FT_DeviceInfo f in devices)
                     {
                         // Only entries with zero flags and a serial number are reported.
                         if (f.Flags == 0 && 
@@ -186,7 +186,7 @@ namespace Talrenix.Communications
                             list.Add(f);
                     }
                     usbports = list;
-                    count2 = usbports.Count;
+                    usbCount = usbports.Count;
                 }
                
 
@@ -198,7 +198,7 @@ namespace Talrenix.Communications
             {
                 // Change detection compares only the total count. Swapping one port for another
                 // leaves the total the same, so no event is raised.
-                int count_all = count3 + count2;
+                int count_all = comCount + usbCount;
                 if (_count != count_all)
                 {
                     _count = count_all;

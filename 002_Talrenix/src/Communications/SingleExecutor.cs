@@ -46,13 +46,13 @@ namespace Talrenix.Communications
                 throw new ArgumentException("More that one connection attached.");
 
             var cn = connections[0];
-            bool data2;
+            bool sent;
 
             lock (cn)
             {
-                data2 = cn.SendPacket(data);
+                sent = cn.SendPacket(data);
             }
-            return data2;
+            return sent;
         }
     }
 }

@@ -152,35 +152,35 @@ namespace Talrenix.Communications
         /// <param name="ar"></param>
         private void OnClientReceiveCallback(IAsyncResult ar)
         {
-            ServerClient device = ar.AsyncState as ServerClient;
+            ServerClient client = ar.AsyncState as ServerClient;
 
             try
             {
-                int count = device.Socket.EndReceive(ar);
+                int count = client.Socket.EndReceive(ar);
 
                 if (count == 0)
                 {
-                    device.Dispose();
+                    client.Dispose();
                     lock (_devices)
                     {
                         foreach (ServerDevice d in _devices)
                         {
                             lock (d.Clients)
                             {
-                                d.Clients.Remove(device);
+                                d.Clients.Remove(client);
                             }
                         }
                     }
 
                     if (ServerClientClosed != null)
-                        ServerClientClosed(device, null);
+                        ServerClientClosed(client, null);
 
                     return;
                 }
 
                 byte[] b = new byte[count];
-                Buffer.BlockCopy(device.Buffer, 0, b, 0, b.Length);
-                device.Socket.BeginReceive(device.Buffer, 0, device.Buffer.Length, SocketFlags.None, _cacheClientReceiveCallback, device);
+                Buffer.BlockCopy(client.Buffer, 0, b, 0, b.Length);
+                client.Socket.BeginReceive(client.Buffer, 0, client.Buffer.Length, SocketFlags.None, _cacheClientReceiveCallback, client);
 
                 int index = IsAttachCommand(b);
 
@@ -192,17 +192,17 @@ namespace Talrenix.Communications
                             return;
 
                         ServerDevice d = _devices[index - 1];
-                        d.Clients.Add(device);
+                        d.Clients.Add(client);
 
-                        device.Connection = d.Connection;
+                        client.Connection = d.Connection;
                     }
 
                     if (ServerClientConnected != null)
-                        ServerClientConnected(device, null);
+                        ServerClientConnected(client, null);
                 }
-                else if (device.Connection != null)
+                else if (client.Connection != null)
                 {
-                    device.Connection.SendPacket(b, 0, count);
+                    client.Connection.SendPacket(b, 0, count);
                 }
             }
             catch (Exception e)
@@ -354,12 +354,12 @@ namespace Talrenix.Communications
                         w.WriteValue(device.Connection.Name);
                         w.WriteEndElement();
 
-                    int count2 = 0;
+                    int clientCount = 0;
                     foreach (ServerClient client in device.Clients)
                     {
                         w.WriteStartElement("client");
                         w.WriteStartAttribute("number");
-                        w.WriteValue(count2 += 1);
+                        w.WriteValue(clientCount += 1);
                         w.WriteEndAttribute();
 
                             w.WriteStartElement("name");

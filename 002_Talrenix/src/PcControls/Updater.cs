@@ -86,26 +86,26 @@ namespace Talrenix.PcControls {
 
 		private static void CheckForLatest (object state) {
 			UpdaterEventArgs e = new UpdaterEventArgs();
-			string frsversion;
+			string serverversion;
 			string programversion = state as string;
-			List<string> reader = new List<string>();
+			List<string> changes = new List<string>();
 
 			try {
 				string localfilepath = DownloadChangelog(new System.Uri(_downloadpath + _changelog));		
 
 				using (StreamReader sr = new StreamReader(localfilepath)) { //Reads the downloaded changelog from local disk
-					frsversion = sr.ReadLine();
+					serverversion = sr.ReadLine();
 
 					string line;
 					while ((line = sr.ReadLine()) != null) {
-						reader.Add(line);
+						changes.Add(line);
 					}
 				}
 					
 				File.Delete(localfilepath);
 
-				e.Changes = reader;
-				e.Parse(programversion, frsversion);
+				e.Changes = changes;
+				e.Parse(programversion, serverversion);
 			} catch (Exception ex) {
 				e.Exception = ex;
 			} finally {

@@ -51,23 +51,23 @@ namespace Talrenix.Communications.Digi
 
 	public struct SystemInfo
 	{
-		private string _1, _2, _3;
+		private string _contact, _location, _description;
 
-		public string Contact { get { return _1; } set { _1 = value; } }
-		public string Location { get { return _2; } set { _2 = value; } }
-		public string Description { get { return _3; } set { _3 = value; } }
+		public string Contact { get { return _contact; } set { _contact = value; } }
+		public string Location { get { return _location; } set { _location = value; } }
+		public string Description { get { return _description; } set { _description = value; } }
 	}
 
 	public struct DeviceInfo
 	{
-		private string _1, _2, _3, _4, _5, _6, _7;
+		private string _macAddress, _product, _company, _vendorId, _boot, _post, _firmware;
 
-		public string MacAddress { get { return _1; } set { _1 = value; } }
-		public string Product { get { return _2; } set { _2 = value; } }
-		public string Company { get { return _3; } set { _3 = value; } }
-		public string VendorId { get { return _4; } set { _4 = value; } }
-		public string Boot { get { return _5; } set { _5 = value; } }
-		public string Post { get { return _6; } set { _6 = value; } }
-		public string Firmware { get { return _7; } set { _7 = value; } }
+		public string MacAddress { get { return _macAddress; } set { _macAddress = value; } }
+		public string Product { get { return _product; } set { _product = value; } }
+		public string Company { get { return _company; } set { _company = value; } }
+		public string VendorId { get { return _vendorId; } set { _vendorId = value; } }
+		public string Boot { get { return _boot; } set { _boot = value; } }
+		public string Post { get { return _post; } set { _post = value; } }
+		public string Firmware { get { return _firmware; } set { _firmware = value; } }
 	}
 }

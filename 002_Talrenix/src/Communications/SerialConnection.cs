@@ -78,8 +78,8 @@ namespace Talrenix.Communications
             _port = new SerialPort(portName);
 
             _port.BaudRate = (int)baudRate;
-            _port.ReadTimeout = 5000;
-            _port.WriteTimeout = 5000;
+            _port.ReadTimeout = DefaultReceiveTimeout;
+            _port.WriteTimeout = DefaultSendTimeout;
             _port.Encoding = CommOps.Encoding;
             // A threshold of 1 raises DataReceived for every byte that arrives, which lets the
             // event and hybrid modes react to single-byte replies. The other modes poll, and Mono

@@ -363,7 +363,7 @@ namespace Talrenix.Communications
 				if (string.IsNullOrEmpty(_serial))
 					return false;
 
-				if (NativeMethods.FT_OpenEx(_serial, 1, ref _handle) != FT_STATUS.FT_OK)
+				if (NativeMethods.FT_OpenEx(_serial, FT_OPEN_BY_SERIAL_NUMBER, ref _handle) != FT_STATUS.FT_OK)
 					return false;
 
 				if (NativeMethods.FT_SetBaudRate(_handle, _ft_baud) != FT_STATUS.FT_OK)
@@ -373,7 +373,7 @@ namespace Talrenix.Communications
 					return false;
 				}
 
-				if (NativeMethods.FT_SetLatencyTimer(_handle, (byte)_ft_latency) != FT_STATUS.FT_OK)
+				if (NativeMethods.FT_SetLatencyTimer(_handle, _ft_latency) != FT_STATUS.FT_OK)
 				{
 					Close(true);
 					return false;

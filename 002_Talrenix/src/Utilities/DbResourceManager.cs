@@ -31,7 +31,7 @@ namespace Talrenix.Utilities
                     com.ExecuteNonQuery();
 					return true;
 				}
-				catch (SQLiteException ex) { ex.GetType(); }
+				catch (SQLiteException) { }
 			}
 			return false;
 		}
@@ -65,7 +65,7 @@ namespace Talrenix.Utilities
 						}
 					}
 				}
-				catch (SQLiteException ex) { ex.GetType(); }
+				catch (SQLiteException) { }
 				return returnval;
 			}
 		}

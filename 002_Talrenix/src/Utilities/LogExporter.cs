@@ -57,7 +57,6 @@ namespace Talrenix.Utilities
         {
             if (EntryParsed != null)
             {
-                // Already on the control's thread, so the handlers are called directly below.
                 if (c.InvokeRequired)
                 {
                     // Invoke blocks the exporting thread until the handlers finish on the
@@ -65,6 +64,7 @@ namespace Talrenix.Utilities
                     c.Invoke(EntryParsed, this, null);
                     return;
                 }
+                // Already on the control's thread, so the handlers are called directly.
                 EntryParsed(this, null);
             }
         }

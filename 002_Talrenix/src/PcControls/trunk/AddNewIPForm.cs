@@ -168,7 +168,7 @@ namespace Talrenix.PcControls.trunk
                         _lblAdapterName.Text = find.Value == null ? "" : find.Value;
                         _txtDeviceIP.Text = this.DeviceIP;
                         _txtMacAddr.Text = this.MacAddress;
-                        _chkCfm2100.Checked = (this._portNo == PORT10001 ? true : false);
+                        _chkCfm2100.Checked = this._portNo == PORT10001;
                     }
                 ));
             }
@@ -211,7 +211,7 @@ namespace Talrenix.PcControls.trunk
             foreach (NetworkInterface ni in devs)
             {
                 IPInterfaceProperties ipProperties = ni.GetIPProperties();
-                foreach (var adapterIP in ni.GetIPProperties().UnicastAddresses)
+                foreach (var adapterIP in ipProperties.UnicastAddresses)
                 {
                     if (adapterIP.Address.AddressFamily == AddressFamily.InterNetwork &&
                         !ni.Name.ToUpper().Contains(@"LOOP") &&

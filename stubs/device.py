@@ -2,7 +2,7 @@
 """Stand-in for the target device's boot loader, which can't be had here.
 
 It answers Autogen.NET the way the program's own code expects (Autogen.SendCommand,
-GenerateFirmware, DefaultResponseHandler, EvaluateReponse, AGErrorCodes; FormController's
+GenerateFirmware, DefaultResponseHandler, EvaluateResponse, AGErrorCodes; FormController's
 IsTargetValid_CFM and IsTargetValid_LPA):
   a frame is STX, an optional two-digit address, the command or S-record text, one checksum
   character (Instruction.GetChecksum's rule) and CR; the device echoes each frame and adds its
